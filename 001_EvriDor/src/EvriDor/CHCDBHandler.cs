@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
 using EvriDor;
+using EvriDor.Upgrade;
 using System.Management;
 using Microsoft.Win32;
 using System.Security.Cryptography;
