@@ -222,9 +222,9 @@ namespace SqlServerStandIn
 		private static SqliteCommand MakeCommand(SqliteConnection connection, string szSql, Dictionary<string, object> variables)
 		{
 			SqliteCommand command = new SqliteCommand(szSql, connection);
-			foreach (Match used in Regex.Matches(szSql, @"@\w+"))
+			foreach (Match used in Regex.Matches(szSql, @"'[^']*'|@\w+"))
 			{
-				if (command.Parameters.Contains(used.Value))
+				if (used.Value.StartsWith("'") || command.Parameters.Contains(used.Value))
 					continue;
 				object value;
 				if (!variables.TryGetValue(used.Value, out value))
