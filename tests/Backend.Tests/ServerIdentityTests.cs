@@ -13,7 +13,7 @@ namespace Backend.Tests
     {
         public ServerIdentityTests()
         {
-            TestEnvironment.Root.ToString();
+            TestEnvironment.Prepare();
         }
 
         private static string LocalAddress()

@@ -33,6 +33,11 @@ namespace Backend.Tests
             SetValue("Logging", "HCMail", 0);
         }
 
+        /// <summary>Makes sure the temporary machine is set up (the static constructor has run).</summary>
+        public static void Prepare()
+        {
+        }
+
         /// <summary>Writes a value under HKLM\SOFTWARE\EvriDor\head, creating the key.</summary>
         public static void SetValue(string szHead, string szName, object value)
         {
