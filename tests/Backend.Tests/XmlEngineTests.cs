@@ -126,9 +126,9 @@ namespace Backend.Tests
         [Fact]
         public void GetErrorDescriptionReadsTheShippedErrorCodes()
         {
-            Assert.Equal("The operation could not be completed.", m_Engine.GetErrorDescription("Admin", "1"));
+            Assert.Equal("The remote PowerShell server could not be reached.", m_Engine.GetErrorDescription("Admin", "72300090"));
             Assert.Equal("", m_Engine.GetErrorDescription("Admin", "999"));
-            Assert.Equal("", m_Engine.GetErrorDescription("Nobody", "1"));
+            Assert.Equal("", m_Engine.GetErrorDescription("Nobody", "72300090"));
         }
     }
 }
