@@ -191,7 +191,7 @@ namespace System.Management.Automation
 		{
 			string text = Convert.ToString(identity);
 			if (string.IsNullOrEmpty(text))
-				throw new CmdletError("Cannot bind argument to parameter 'Identity' because it is null.", "ParameterArgumentValidationErrorNullNotAllowed", ErrorCategory.InvalidArgument, identity);
+				throw new CmdletError("Cannot bind argument to parameter 'Identity' because it is null.");
 			List<DirectoryEntry> found;
 			if (text.Contains("="))
 				found = DirectoryEntry.Exists(Entry(text).Path) ? new List<DirectoryEntry> { Entry(text) } : new List<DirectoryEntry>();
@@ -204,7 +204,7 @@ namespace System.Management.Automation
 
 		private static CmdletError NotFound(string identity)
 		{
-			return new CmdletError("The operation couldn't be performed because object '" + identity + "' couldn't be found.", "ManagementObjectNotFoundException", ErrorCategory.ObjectNotFound, identity);
+			return new CmdletError("The operation couldn't be performed because object '" + identity + "' couldn't be found.");
 		}
 
 		/// <summary>
@@ -214,7 +214,7 @@ namespace System.Management.Automation
 		{
 			Match match = Regex.Match(filter.Trim(), @"^(?<property>\w+)\s+-(?<op>like|eq)\s+'(?<value>(?:[^']|'')*)'$", RegexOptions.IgnoreCase);
 			if (!match.Success)
-				throw new CmdletError("Cannot bind parameter 'Filter' to the target. Invalid filter syntax: " + filter, "ParameterBindingFailed", ErrorCategory.InvalidArgument, filter);
+				throw new CmdletError("Cannot bind parameter 'Filter' to the target. Invalid filter syntax: " + filter);
 			string value = match.Groups["value"].Value.Replace("''", "'");
 			string pattern = match.Groups["op"].Value.ToLowerInvariant() == "like" ? "^" + Regex.Escape(value).Replace(@"\*", ".*").Replace(@"\?", ".") + "$" : "^" + Regex.Escape(value) + "$";
 			string property = match.Groups["property"].Value;

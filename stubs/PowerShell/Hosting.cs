@@ -116,30 +116,14 @@ namespace System.Management.Automation
 		}
 	}
 
-	public enum ErrorCategory
-	{
-		NotSpecified = 0,
-		ResourceUnavailable = 2,
-		InvalidArgument = 5,
-		InvalidOperation = 8,
-		ObjectNotFound = 13,
-		AuthenticationError = 28
-	}
-
 	public class ErrorRecord
 	{
-		public ErrorRecord(Exception exception, string errorId, ErrorCategory errorCategory, object targetObject)
+		internal ErrorRecord(Exception exception)
 		{
 			Exception = exception;
-			FullyQualifiedErrorId = errorId;
-			Category = errorCategory;
-			TargetObject = targetObject;
 		}
 
 		public Exception Exception { get; private set; }
-		public string FullyQualifiedErrorId { get; private set; }
-		public ErrorCategory Category { get; private set; }
-		public object TargetObject { get; private set; }
 
 		public override string ToString()
 		{
@@ -170,17 +154,13 @@ namespace System.Management.Automation
 
 	public class PSSnapInInfo
 	{
-		public string Name { get; internal set; }
 	}
 
 	public class AuthorizationManager
 	{
 		public AuthorizationManager(string shellId)
 		{
-			ShellId = shellId;
 		}
-
-		public string ShellId { get; private set; }
 	}
 
 	public class PSDataCollection<T> : Collection<T>

@@ -17,9 +17,9 @@ namespace System.Management.Automation
 	{
 		public readonly ErrorRecord Record;
 
-		public CmdletError(string message, string errorId, ErrorCategory category, object target) : base(message)
+		public CmdletError(string message) : base(message)
 		{
-			Record = new ErrorRecord(new RuntimeException(message), errorId, category, target);
+			Record = new ErrorRecord(new RuntimeException(message));
 		}
 	}
 
@@ -110,7 +110,7 @@ namespace System.Management.Automation
 					case "import-pssession":
 						PSObject session = Bind(name, arguments, "Session")["Session"] as PSObject;
 						if (session == null || !(session.BaseObject is RemoteSession))
-							throw new CmdletError("Cannot validate argument on parameter 'Session'. The argument is null.", "ParameterArgumentValidationError", ErrorCategory.InvalidArgument, null);
+							throw new CmdletError("Cannot validate argument on parameter 'Session'. The argument is null.");
 						m_Session = (RemoteSession)session.BaseObject;
 						break;
 					default:
@@ -119,7 +119,7 @@ namespace System.Management.Automation
 							string message = "The term '" + name + "' is not recognized as the name of a cmdlet, function, script file, or operable program.";
 							if (throwWhenUnknown)
 								throw new CommandNotFoundException(message);
-							throw new CmdletError(message, "CommandNotFoundException", ErrorCategory.ObjectNotFound, name);
+							throw new CmdletError(message);
 						}
 						new ExchangeCmdlets(m_Session).Invoke(name, arguments, input, output, errors);
 						break;
@@ -148,12 +148,12 @@ namespace System.Management.Automation
 					while (position < parameters.Length && bound.ContainsKey(parameters[position]))
 						position++;
 					if (position >= parameters.Length)
-						throw new CmdletError("A positional parameter cannot be found that accepts argument '" + argument.Value + "'.", "PositionalParameterNotFound," + command, ErrorCategory.InvalidArgument, argument.Value);
+						throw new CmdletError("A positional parameter cannot be found that accepts argument '" + argument.Value + "'.");
 					name = parameters[position];
 				}
 				string known = Array.Find(parameters, p => string.Equals(p, name, StringComparison.OrdinalIgnoreCase));
 				if (known == null)
-					throw new CmdletError("A parameter cannot be found that matches parameter name '" + name + "'.", "NamedParameterNotFound," + command, ErrorCategory.InvalidArgument, name);
+					throw new CmdletError("A parameter cannot be found that matches parameter name '" + name + "'.");
 				bound[known] = argument.Value;
 			}
 			return bound;
@@ -173,10 +173,10 @@ namespace System.Management.Automation
 			}
 			catch (Exception ex)
 			{
-				throw new CmdletError("Connecting to remote server " + uri.Host + " failed with the following error message : " + ex.Message, "PSSessionOpenFailed", ErrorCategory.ResourceUnavailable, uri);
+				throw new CmdletError("Connecting to remote server " + uri.Host + " failed with the following error message : " + ex.Message);
 			}
 			if (credential == null)
-				throw new CmdletError("Connecting to remote server " + uri.Host + " failed: Basic authentication needs a credential.", "PSSessionOpenFailed", ErrorCategory.AuthenticationError, uri);
+				throw new CmdletError("Connecting to remote server " + uri.Host + " failed: Basic authentication needs a credential.");
 			using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://rootDSE", credential.UserName, credential.PlainPassword()))
 			{
 				try
@@ -185,7 +185,7 @@ namespace System.Management.Automation
 				}
 				catch (Exception ex)
 				{
-					throw new CmdletError("Connecting to remote server " + uri.Host + " failed with the following error message : Access is denied. (" + ex.Message + ")", "AccessDenied,PSSessionOpenFailed", ErrorCategory.AuthenticationError, uri);
+					throw new CmdletError("Connecting to remote server " + uri.Host + " failed with the following error message : Access is denied. (" + ex.Message + ")");
 				}
 			}
 			RemoteSession session = new RemoteSession();
@@ -200,7 +200,7 @@ namespace System.Management.Automation
 		{
 			Token word = token as Token;
 			if (word == null || word.Kind != TokenKind.Word)
-				throw new CmdletError("Unexpected token '" + token + "' where a command name was expected.", "ParseError", ErrorCategory.InvalidArgument, token);
+				throw new CmdletError("Unexpected token '" + token + "' where a command name was expected.");
 			return word.Text;
 		}
 
@@ -300,7 +300,7 @@ namespace System.Management.Automation
 					if (stage.Count > 0)
 						statement.Add(stage);
 					else if (!end && script[i] == '|')
-						throw new CmdletError("An empty pipe element is not allowed.", "EmptyPipeElement", ErrorCategory.InvalidArgument, script);
+						throw new CmdletError("An empty pipe element is not allowed.");
 					stage = new List<object>();
 					if (end || script[i] != '|')
 					{
@@ -362,7 +362,7 @@ namespace System.Management.Automation
 			while (true)
 			{
 				if (i >= script.Length)
-					throw new CmdletError("The string is missing the terminator: '.", "TerminatorExpectedAtEndOfString", ErrorCategory.InvalidArgument, script);
+					throw new CmdletError("The string is missing the terminator: '.");
 				char c = script[i++];
 				if (IsSingleQuote(c))
 				{
@@ -391,7 +391,7 @@ namespace System.Management.Automation
 			while (true)
 			{
 				if (i >= script.Length)
-					throw new CmdletError("The string is missing the terminator: \".", "TerminatorExpectedAtEndOfString", ErrorCategory.InvalidArgument, script);
+					throw new CmdletError("The string is missing the terminator: \".");
 				char c = script[i++];
 				if (c == '`' && i < script.Length)
 				{
