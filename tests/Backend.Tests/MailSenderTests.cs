@@ -23,7 +23,21 @@ namespace Backend.Tests
                 "--keep-in-foreground --conf-file=/dev/null --pid-file= --port=53 --listen-address=127.0.0.1 --bind-interfaces " +
                 "--no-resolv --no-hosts --local=/test/ --mx-host=mail.test,backup.mail.test,20 --mx-host=mail.test,localhost,10")
             { UseShellExecute = false });
-            Thread.Sleep(500);
+            for (int i = 0; i < 100 && !PortTaken(); i++)
+                Thread.Sleep(50);
+        }
+
+        private static bool PortTaken()
+        {
+            try
+            {
+                using (new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 53)))
+                    return false;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return true;
+            }
         }
 
         public void Dispose()
