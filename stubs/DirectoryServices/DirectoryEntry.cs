@@ -8,6 +8,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Novell.Directory.Ldap;
@@ -178,14 +179,27 @@ namespace System.DirectoryServices
 		{
 			if (m_Connection != null)
 			{
-				try
-				{
-					m_Connection.Disconnect();
-				}
-				catch (Exception)
-				{
-				}
+				Disconnect(m_Connection);
 				m_Connection = null;
+			}
+		}
+
+		/// <summary>
+		/// Novell's Disconnect aborts the connection's reader thread, which Mono 6.8 cannot do
+		/// safely (the runtime asserts). With the reader unset it only closes the socket, and the
+		/// reader thread then ends by itself.
+		/// </summary>
+		internal static void Disconnect(LdapConnection connection)
+		{
+			try
+			{
+				const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+				object inner = typeof(LdapConnection).GetProperty("Connection", Private).GetValue(connection, null);
+				inner.GetType().GetField("reader", Private).SetValue(inner, null);
+				connection.Disconnect();
+			}
+			catch (Exception)
+			{
 			}
 		}
 
@@ -204,8 +218,18 @@ namespace System.DirectoryServices
 						throw new DirectoryServicesCOMException("The specified domain either does not exist or could not be contacted (no AD_DOMAIN_CONTROLLER set).", null);
 					string[] hostPort = m_Server.Split(':');
 					LdapConnection connection = new LdapConnection();
+					// Its finalizer would disconnect the unsafe way (see Disconnect).
+					GC.SuppressFinalize(connection);
 					connection.Connect(hostPort[0], hostPort.Length > 1 ? int.Parse(hostPort[1]) : 389);
-					connection.Bind(LdapConnection.Ldap_V3, m_User ?? "", m_Password ?? "");
+					try
+					{
+						connection.Bind(LdapConnection.Ldap_V3, m_User ?? "", m_Password ?? "");
+					}
+					catch (LdapException)
+					{
+						Disconnect(connection);
+						throw;
+					}
 					m_Connection = connection;
 				}
 				return action(m_Connection);

@@ -121,12 +121,20 @@ namespace Backend.Tests
                 + Entry("CN=alpha.test_OAB," + Lists, "objectClass: msExchOAB", "cn: alpha.test_OAB");
         }
 
+        private LdapConnection m_Connection;
+
+        /// <summary>One connection for the test, left open: Novell's Disconnect is not safe on
+        /// Mono 6.8, and the connection ends by itself when slapd stops.</summary>
         private LdapConnection Connect()
         {
-            LdapConnection connection = new LdapConnection();
-            connection.Connect("127.0.0.1", Port);
-            connection.Bind(LdapConnection.Ldap_V3, Admin, Password);
-            return connection;
+            if (m_Connection == null)
+            {
+                m_Connection = new LdapConnection();
+                GC.SuppressFinalize(m_Connection);
+                m_Connection.Connect("127.0.0.1", Port);
+                m_Connection.Bind(LdapConnection.Ldap_V3, Admin, Password);
+            }
+            return m_Connection;
         }
 
         /// <summary>The values of an attribute, read back over LDAP; null when the entry is missing.</summary>
@@ -144,10 +152,6 @@ namespace Backend.Tests
                     return null;
                 throw;
             }
-            finally
-            {
-                connection.Disconnect();
-            }
         }
 
         public bool Exists(string dn)
@@ -157,9 +161,7 @@ namespace Backend.Tests
 
         public void Delete(string dn)
         {
-            LdapConnection connection = Connect();
-            connection.Delete(dn);
-            connection.Disconnect();
+            Connect().Delete(dn);
         }
     }
 }
