@@ -509,11 +509,6 @@ namespace System.DirectoryServices
 			m_Entry = entry;
 		}
 
-		public string Path
-		{
-			get { return m_Entry.Path; }
-		}
-
 		public DirectoryEntry GetDirectoryEntry()
 		{
 			return m_Entry;

@@ -42,7 +42,6 @@ namespace SqlServerStandIn
 	public class ProcedureParameter
 	{
 		public string Name;
-		public string Type;
 		public bool IsOutput;
 		public string Default;
 	}
@@ -277,7 +276,6 @@ namespace SqlServerStandIn
 			{
 				ProcedureParameter item = new ProcedureParameter();
 				item.Name = parameter.Groups["name"].Value;
-				item.Type = parameter.Groups["type"].Value;
 				item.Default = parameter.Groups["default"].Success ? parameter.Groups["default"].Value : null;
 				item.IsOutput = parameter.Groups["output"].Success;
 				procedure.Parameters.Add(item);

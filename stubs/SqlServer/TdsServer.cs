@@ -29,11 +29,6 @@ namespace SqlServerStandIn
 		private readonly TSqlEngine m_Engine;
 		private volatile bool m_Stopped;
 
-		public TSqlEngine Engine
-		{
-			get { return m_Engine; }
-		}
-
 		public int Port
 		{
 			get { return ((IPEndPoint)m_Listener.LocalEndpoint).Port; }
