@@ -184,6 +184,13 @@ namespace SqlServerStandIn
 			parameter.TypeInfo = new byte[m_Position - typeStart];
 			Array.Copy(m_Data, typeStart, parameter.TypeInfo, 0, parameter.TypeInfo.Length);
 			parameter.Value = Value(parameter);
+			byte nullable = NullableType(parameter.Type);
+			if (nullable != parameter.Type)
+			{
+				// An output value is sent back with this TYPE_INFO; the nullable form carries a length.
+				parameter.Type = nullable;
+				parameter.TypeInfo = new byte[] { nullable, (byte)parameter.MaxLength };
+			}
 			return parameter;
 		}
 
@@ -199,7 +206,7 @@ namespace SqlServerStandIn
 				case TdsType.BigInt:
 				case TdsType.Float:
 				case TdsType.DateTime:
-					return Fixed(parameter.Type == TdsType.Bit ? TdsType.BitN : parameter.Type == TdsType.Float ? TdsType.FloatN : parameter.Type == TdsType.DateTime ? TdsType.DateTimeN : TdsType.IntN, parameter.MaxLength, 0);
+					return Fixed(NullableType(parameter.Type), parameter.MaxLength, 0);
 				case TdsType.IntN:
 				case TdsType.BitN:
 				case TdsType.FloatN:
@@ -221,6 +228,27 @@ namespace SqlServerStandIn
 						return Decode(parameter.Type, Plp());
 					length = UShort();
 					return length == 0xFFFF ? null : Decode(parameter.Type, Bytes(length));
+			}
+		}
+
+		/// <summary>The nullable (length-prefixed) form of a fixed-length type; other types as they are.</summary>
+		private static byte NullableType(byte type)
+		{
+			switch (type)
+			{
+				case TdsType.TinyInt:
+				case TdsType.SmallInt:
+				case TdsType.Int:
+				case TdsType.BigInt:
+					return TdsType.IntN;
+				case TdsType.Bit:
+					return TdsType.BitN;
+				case TdsType.Float:
+					return TdsType.FloatN;
+				case TdsType.DateTime:
+					return TdsType.DateTimeN;
+				default:
+					return type;
 			}
 		}
 
@@ -431,52 +459,32 @@ namespace SqlServerStandIn
 		/// <summary>A value of the type; maxLength is the declared size (0xFFFF for MAX).</summary>
 		public void Value(byte type, int maxLength, object value)
 		{
+			bool lengthPrefixed = type == TdsType.IntN || type == TdsType.BigIntN || type == TdsType.BitN || type == TdsType.FloatN
+				|| type == TdsType.DateTimeN || type == TdsType.NText || type == TdsType.Text || type == TdsType.Image;
+			if (lengthPrefixed && value == null)
+			{
+				Byte(0);
+				return;
+			}
 			switch (type)
 			{
 				case TdsType.IntN:
 				case TdsType.BigIntN:
-				case TdsType.TinyInt:
-				case TdsType.SmallInt:
-				case TdsType.Int:
-				case TdsType.BigInt:
-					int size = type == TdsType.BigIntN ? 8 : type == TdsType.IntN && maxLength == 0xFFFF ? 4 : maxLength;
-					if (value == null)
-					{
-						Byte(0);
-						return;
-					}
+					int size = type == TdsType.BigIntN ? 8 : maxLength == 0xFFFF ? 4 : maxLength;
 					long number = Convert.ToInt64(value);
 					Byte((byte)size);
 					for (int i = 0; i < size; i++)
 						Byte((byte)(number >> (8 * i)));
 					return;
 				case TdsType.BitN:
-				case TdsType.Bit:
-					if (value == null)
-					{
-						Byte(0);
-						return;
-					}
 					Byte(1);
 					Byte((byte)(Convert.ToBoolean(value) ? 1 : 0));
 					return;
 				case TdsType.FloatN:
-				case TdsType.Float:
-					if (value == null)
-					{
-						Byte(0);
-						return;
-					}
 					Byte(8);
 					Bytes(BitConverter.GetBytes(Convert.ToDouble(value)));
 					return;
 				case TdsType.DateTimeN:
-				case TdsType.DateTime:
-					if (value == null)
-					{
-						Byte(0);
-						return;
-					}
 					TimeSpan since = Convert.ToDateTime(value) - TdsType.Epoch;
 					Byte(8);
 					Int(since.Days);
@@ -485,11 +493,6 @@ namespace SqlServerStandIn
 				case TdsType.NText:
 				case TdsType.Text:
 				case TdsType.Image:
-					if (value == null)
-					{
-						Byte(0);
-						return;
-					}
 					byte[] text = Encode(type, value);
 					Byte(16);
 					Bytes(new byte[16]);
