@@ -18,6 +18,9 @@ namespace Backend.Tests
             Assert.Equal(40, text.Length);
             Assert.All(text.ToCharArray(), c => Assert.InRange(c, 'A', 'Z'));
             Assert.Equal(new string('A', 5), CEvvoFenFunctions.GenerateRandomString(65, 65, 5));
+            string wide = CEvvoFenFunctions.GenerateRandomString(48, 123, 2000);
+            Assert.All(wide.ToCharArray(), c => Assert.InRange(c, '0', 'z'));
+            Assert.Contains(wide.ToCharArray(), c => c > '_');
         }
 
         [Fact]
@@ -41,6 +44,7 @@ namespace Backend.Tests
         {
             Assert.Equal("inner", m_Functions.GetInnerstring("<b>inner</b>", "<b>", "</b>"));
             Assert.Equal("", m_Functions.GetInnerstring("</b>x<b>", "<b>", "</b>"));
+            Assert.Equal("512", m_Functions.GetInnerstring("user=ann;quota=512;", "quota=", ";"));
             Assert.Equal(1, m_Functions.FirstIndexOf(new[] { "a", " DBQ ", "DBQ" }, "DBQ"));
             Assert.Equal(-1, m_Functions.FirstIndexOf(new[] { "a", null, "DBQ" }, "DBQ"));
         }
@@ -48,8 +52,8 @@ namespace Backend.Tests
         [Fact]
         public void IDNToPunyCodeKeepsAnHttpPrefixOnlyWhenGiven()
         {
-            // Without IDN turned on in the host's configuration, DnsSafeHost leaves Unicode labels.
             Assert.Equal("mail.example.com", CEvvoFenFunctions.IDNToPunyCode("Mail.Example.COM"));
+            Assert.Equal("xn--bcher-kva.example", CEvvoFenFunctions.IDNToPunyCode("bücher.example"));
             Assert.Equal("http://mail.example.com", CEvvoFenFunctions.IDNToPunyCode("http://Mail.Example.COM/path"));
             Assert.Equal("bad host name", CEvvoFenFunctions.IDNToPunyCode("bad host name"));
         }

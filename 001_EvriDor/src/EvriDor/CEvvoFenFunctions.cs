@@ -67,13 +67,9 @@ namespace EvriDor
             rndString = "";
             while (rndString.Length != nLength)
             {
-                // NextRandom returns 0 up to (nMaxVal - nStartVal - 1). A value below nStartVal is
-                // shifted up by nStartVal, but a value already at or above nStartVal is kept as
-                // is. For example, with start 65 and max 91 the draw is 0 to 25, each maps to 65
-                // to 90, and no value is left unshifted.
-                num = NextRandom(rand, nMaxVal - nStartVal);
-                if (num < nStartVal)
-                    num += nStartVal;
+                // NextRandom returns 0 up to (nMaxVal - nStartVal - 1), and every draw is shifted
+                // up by nStartVal, so codes run evenly over nStartVal to nMaxVal - 1.
+                num = NextRandom(rand, nMaxVal - nStartVal) + nStartVal;
 
                 rndchr = Convert.ToChar(num);
                 rndString += rndchr;
@@ -120,16 +116,16 @@ namespace EvriDor
         }
 
         /// <summary>
-        /// Returns the text between the first szStart and the first szEnd. If szStart is missing,
-        /// IndexOf gives -1, so the start falls at szStart.Length - 1. If szEnd comes before the
-        /// start, the negative length throws and the result is an empty string.
+        /// Returns the text between the first szStart and the first szEnd after it. If szStart is
+        /// missing, IndexOf gives -1, so the start falls at szStart.Length - 1. If no szEnd follows
+        /// the start, the negative length throws and the result is an empty string.
         /// </summary>
         public string GetInnerstring(string szBody, string szStart, string szEnd)
         {
             try
             {
                 int start_pos = szBody.IndexOf(szStart) + szStart.Length;
-                int end_pos = szBody.IndexOf(szEnd);
+                int end_pos = szBody.IndexOf(szEnd, start_pos);
 
                 int diff = end_pos - start_pos;
                 return (szBody.Substring(start_pos, diff));
@@ -940,7 +936,7 @@ namespace EvriDor
             {
                 
                 Uri uri = new Uri(domainName);                
-                szPunyDomainName = uri.DnsSafeHost;
+                szPunyDomainName = uri.IdnHost;
                 
                 if (bOriginallyHTTP)
                 {
