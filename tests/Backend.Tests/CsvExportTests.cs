@@ -20,6 +20,7 @@ namespace Backend.Tests
             table.Columns.Add("Notes");
             table.Rows.Add("bob_17_DELETED", "x", "a,b");
             table.Rows.Add("ann", "y", "plain");
+            table.Rows.Add("eve", "z", null);
             DataSet ds = new DataSet();
             ds.Tables.Add(table);
             Hashtable columns = new Hashtable();
@@ -28,7 +29,7 @@ namespace Backend.Tests
 
             string szFile = Path.Combine(TestEnvironment.NewFolder(), "users.csv");
             Assert.True(m_Handler.QueryToCSVFile(ds, szFile, columns));
-            Assert.Equal(new[] { "User Name,Notes", "bob,ab", "ann,plain" }, File.ReadAllLines(szFile));
+            Assert.Equal(new[] { "User Name,Notes", "bob,ab", "ann,plain", "eve," }, File.ReadAllLines(szFile));
 
             table.Rows.Clear();
             Assert.True(m_Handler.QueryToCSVFile(ds, szFile, columns));

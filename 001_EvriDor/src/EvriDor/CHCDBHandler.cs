@@ -688,7 +688,7 @@ namespace EvriDor
                                 if (isExist)
                                     szColumnValues = szColumnValues + TruncateAtWord(item[column].ToString().Replace(",", "")) + ",";
                             }
-                            szColumnValues = szColumnValues.EndsWith(",") ? szColumnValues.TrimEnd(splitchar) : szColumnValues;
+                            szColumnValues = szColumnValues.EndsWith(",") ? szColumnValues.Substring(0, szColumnValues.Length - 1) : szColumnValues;
                             sw.WriteLine(szColumnValues);
                             szColumnValues = string.Empty;
                         }
