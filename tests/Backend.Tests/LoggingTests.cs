@@ -56,6 +56,7 @@ namespace Backend.Tests
             string szOther = Path.Combine(szFolder, "other.xml");
             File.WriteAllText(szOther, "<Other-logging/>");
             Assert.False(NewLog(szOther).CommitLogging());
+            Assert.False(NewLog(Path.Combine(szFolder, "missing", "log.xml")).CommitLogging());
 
             string szOff = Path.Combine(szFolder, "off.xml");
             CHCLogging off = NewLog(szOff);

@@ -222,8 +222,8 @@ namespace EvriDor
 
 		/// <summary>
 		/// Creates the file with an empty root element named after the module plus "-logging" when
-		/// it is missing, then appends the session. Returns false only when that root is not found.
-		/// Other exceptions are caught and true is still returned.
+		/// it is missing, then appends the session. Returns false when that root is not found or
+		/// the file cannot be written.
 		/// </summary>
 		public bool CommitLogging()
 		{
@@ -271,6 +271,7 @@ namespace EvriDor
 			catch
 			{
 				//Unable To Commit
+				bReturn = false;
 			}
 			return(bReturn);
 		}
