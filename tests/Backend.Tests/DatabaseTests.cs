@@ -156,6 +156,17 @@ namespace Backend.Tests
 
             sql.AdminPass = "wrong";
             Assert.False(sql.CheckConnection());
+            sql.AdminPass = Database.Password;
+            Assert.True(sql.CheckConnection());
+
+            CHCMSSql rolledBack = new CHCMSSql(true);
+            rolledBack.Server = "127.0.0.1," + Database.Server.Port;
+            rolledBack.AdminUser = Database.User;
+            rolledBack.AdminPass = Database.Password;
+            rolledBack.Database = "panel";
+            Assert.Equal(1, rolledBack.ExecuteNonQuery("INSERT INTO tblNotes (Title) VALUES ('dropped')"));
+            rolledBack.RollBackTransaction();
+            Assert.Equal("2", sql.ExecuteScalar("SELECT COUNT(*) FROM tblNotes"));
         }
 
         [Fact]
@@ -163,8 +174,13 @@ namespace Backend.Tests
         {
             EvriDor.Upgrade.CHCSQLHandler handler = new EvriDor.Upgrade.CHCSQLHandler();
             handler.szRegisteryKey = @"SOFTWARE\EvriDor\";
-            Assert.Equal("2", handler.ExecuteScalar("SELECT COUNT(*) FROM tblNotes"));
+            Assert.Equal("3", handler.ExecuteScalar("INSERT INTO tblNotes (Title) VALUES ('once'); SELECT COUNT(*) FROM tblNotes"));
             handler.Dispose();
+            EvriDor.Upgrade.CHCSQLHandler committed = new EvriDor.Upgrade.CHCSQLHandler(true);
+            committed.szRegisteryKey = @"SOFTWARE\EvriDor\";
+            committed.ExecuteNonQuery("INSERT INTO tblNotes (Title) VALUES ('kept')");
+            committed.CommitTransaction();
+            Assert.Equal("4", handler.ExecuteScalar("SELECT COUNT(*) FROM tblNotes"));
 
             const string oldRoot = @"SOFTWARE\Advanced Communications\Nt Web EvriDor\";
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(oldRoot + "General"))

@@ -40,7 +40,8 @@ namespace EvriDor
 		{
 			if(isTransDependent == true)
 			{
-				BeginTransaction();
+				m_bisTransDependent = true;
+				m_transState = Enum_TransState.Begin;
 			}//End -- if
 			else
 			{
@@ -503,9 +504,10 @@ namespace EvriDor
 
             if (m_con != null && m_con.State == ConnectionState.Open)
             {
-                this.Dispose();
                 bIsConnected = true;
             }//End -- if
+
+            this.Dispose();
 
             return bIsConnected;
         }//End CheckConnection

@@ -135,9 +135,10 @@ namespace EvriDor.Upgrade
 			this.Open();
 			OleDbCommand cmd = this.CreateCommand(szQuery);
 			string result ="";
-			if(cmd.ExecuteScalar()!= DBNull.Value)
+			object scalar =cmd.ExecuteScalar();
+			if(scalar!= DBNull.Value)
 			{
-				result =Convert.ToString(cmd.ExecuteScalar());
+				result =Convert.ToString(scalar);
 			}
 			cmd.Dispose();
 			return result;

@@ -42,14 +42,16 @@ namespace EvriDor.Upgrade
 		}
 
 		/// <summary>
-		/// With true, the handler opens its connection and transaction here, and every command it
-		/// creates afterwards joins that transaction until commit or rollback.
+		/// With true, the handler marks a transaction to begin: the first command's Open opens the
+		/// connection and the transaction, and every command it creates afterwards joins that
+		/// transaction until commit or rollback.
 		/// </summary>
 		public CHCSQLHandler(bool isTransDependent)
 		{
 			if(isTransDependent)
 			{
-				this.BeginTransaction();
+				m_bisTransDependent =true;
+				m_transState =Enum_TransState.Begin;
 			}
 			else
 			{
@@ -302,12 +304,11 @@ namespace EvriDor.Upgrade
 			this.Open();
 			SqlCommand cmd = this.CreateCommand(szQuery);
 			string result ="";
-			// ExecuteScalar runs the query a second time to fetch the value, so the statement
-			// executes twice. A null result (no rows) passes the DBNull test and converts to an
-			// empty string.
-			if(cmd.ExecuteScalar()!= DBNull.Value)
+			// A null result (no rows) passes the DBNull test and converts to an empty string.
+			object scalar =cmd.ExecuteScalar();
+			if(scalar!= DBNull.Value)
 			{
-				result =Convert.ToString(cmd.ExecuteScalar());
+				result =Convert.ToString(scalar);
 			}
 			cmd.Dispose();
 			return result;
