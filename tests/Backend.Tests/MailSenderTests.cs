@@ -11,7 +11,8 @@ namespace Backend.Tests
 {
     /// <summary>
     /// dnsmasq on 127.0.0.1:53 with the MX records of mail.test: localhost at preference 10, and
-    /// an exchanger that does not resolve at preference 20. Other names under .test have none.
+    /// an exchanger that does not resolve at preference 20; big.test has localhost at 1000, and
+    /// alias.test is a CNAME of mail.test. Other names under .test have none.
     /// </summary>
     public sealed class DnsServerFixture : IDisposable
     {
@@ -21,7 +22,8 @@ namespace Backend.Tests
         {
             m_Dnsmasq = Process.Start(new ProcessStartInfo("dnsmasq",
                 "--keep-in-foreground --conf-file=/dev/null --pid-file= --port=53 --listen-address=127.0.0.1 --bind-interfaces " +
-                "--no-resolv --no-hosts --local=/test/ --mx-host=mail.test,backup.mail.test,20 --mx-host=mail.test,localhost,10")
+                "--no-resolv --no-hosts --local=/test/ --mx-host=mail.test,backup.mail.test,20 --mx-host=mail.test,localhost,10 " +
+                "--mx-host=big.test,localhost,1000 --cname=alias.test,mail.test")
             { UseShellExecute = false });
             for (int i = 0; i < 100 && !PortTaken(); i++)
                 Thread.Sleep(50);
@@ -67,7 +69,6 @@ namespace Backend.Tests
             sender.m_szTo = szTo;
             sender.m_szSubject = "Report";
             sender.m_szBody = "See attached.";
-            sender.DeliveryMethod = "RELAY";
             return sender;
         }
 
@@ -83,12 +84,13 @@ namespace Backend.Tests
             {
                 CHCMailSender sender = NewSender("ann@example.com; bob@example.com;");
                 sender.m_szCc = "carl@example.com";
+                sender.m_szBcc = "dan@example.com";
                 sender.m_szSMTPServer = "127.0.0.1";
                 sender.AddAttachment(attachment);
                 sender.AddAttachment("memory.bin", new byte[] { 0x41, 0x42, 0x43 });
                 sender.AddHeader("X-Panel-Job", "42");
                 Assert.True(sender.SendMail());
-                Assert.Equal(new[] { "ann@example.com", "bob@example.com", "carl@example.com" }, sink.Messages.SelectMany(m => m.To).OrderBy(t => t));
+                Assert.Equal(new[] { "ann@example.com", "bob@example.com", "carl@example.com", "dan@example.com" }, sink.Messages.SelectMany(m => m.To).OrderBy(t => t));
                 foreach (SmtpSink.Message message in sink.Messages)
                 {
                     Assert.Contains("X-Panel-Job: 42", message.Data);
@@ -102,7 +104,7 @@ namespace Backend.Tests
             }
             XmlDocument log = new XmlDocument();
             log.Load(LogFile());
-            Assert.Equal(3, log.SelectNodes("/mail-log/mail[status='Delivered']").Count);
+            Assert.Equal(4, log.SelectNodes("/mail-log/mail[status='Delivered']").Count);
             Assert.Equal(attempts, log.SelectNodes("/mail-log/mail[status='Delivered' or status='Undelivered']").Count);
             Assert.Equal(attempts, log.SelectNodes("/mail-log/mail").Count);
             TestEnvironment.SetValue("Logging", "HCMailDelivery", 0);
@@ -117,14 +119,27 @@ namespace Backend.Tests
             Assert.Equal("localhost", sender.GetSMTPServer("mail.test"));
             Assert.Equal("", sender.GetSMTPServerThroughDNS("127.0.0.1", "nomx.test"));
             Assert.Equal("", sender.GetSMTPServer("nomx.test"));
+            Assert.Equal("localhost.", sender.GetSMTPServerThroughDNS("127.0.0.1", "big.test"));
+            Assert.Equal("localhost.", sender.GetSMTPServerThroughDNS("127.0.0.1", "alias.test"));
 
+            TestEnvironment.SetValue("Logging", "HCMailDelivery", 1);
+            File.Delete(LogFile());
+            sender = NewSender("dora@mail.test; jon@nomx.test");
+            sender.m_szDNSServer = "127.0.0.1";
+            sender.m_szSMTPServer = "127.0.0.2";
             using (SmtpSink sink = new SmtpSink(25))
+            using (SmtpSink relay = new SmtpSink(25, null, null, "127.0.0.2"))
             {
                 sender.DeliveryMethod = "direct_delivery";
                 Assert.True(sender.SendMail());
-                Assert.Equal("localhost", sender.m_szSMTPServer);
+                Assert.Equal("127.0.0.2", sender.m_szSMTPServer);
                 Assert.Equal(new[] { "dora@mail.test" }, sink.Messages.Single().To);
+                Assert.Equal(new[] { "jon@nomx.test" }, relay.Messages.Single().To);
             }
+            XmlDocument log = new XmlDocument();
+            log.Load(LogFile());
+            Assert.Equal(new[] { "localhost", "127.0.0.2" }, log.SelectNodes("/mail-log/mail/smtp-server").Cast<XmlNode>().Select(n => n.InnerText));
+            TestEnvironment.SetValue("Logging", "HCMailDelivery", 0);
         }
 
         [Fact]

@@ -9,7 +9,8 @@ using System.Threading;
 namespace Backend.Tests
 {
     /// <summary>
-    /// A test SMTP server on 127.0.0.1 that keeps every message it is given. With a login set, it
+    /// A test SMTP server on a loopback address (127.0.0.1 unless given) that keeps every message
+    /// it is given. With a login set, it
     /// offers AUTH PLAIN and LOGIN and refuses MAIL until the client has authenticated.
     /// </summary>
     public sealed class SmtpSink : IDisposable
@@ -27,11 +28,11 @@ namespace Backend.Tests
         private readonly string m_Password;
         public readonly List<Message> Messages = new List<Message>();
 
-        public SmtpSink(int port, string szUser = null, string szPassword = null)
+        public SmtpSink(int port, string szUser = null, string szPassword = null, string szAddress = "127.0.0.1")
         {
             m_User = szUser;
             m_Password = szPassword;
-            m_Listener = new TcpListener(IPAddress.Loopback, port);
+            m_Listener = new TcpListener(IPAddress.Parse(szAddress), port);
             m_Listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
         }

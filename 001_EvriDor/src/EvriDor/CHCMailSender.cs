@@ -245,6 +245,7 @@ namespace EvriDor
             m_sMailType = ((short)0);
             m_szMailType = "";
             m_szSMTPServer = "";
+            _deliveryMethod = "";
             m_szTo = "";
             m_szFrom = "";
             m_szSubject = "";
@@ -403,9 +404,9 @@ namespace EvriDor
 
             // Cc Mail
             szTo = m_szTo;
-            // Copies go out the same way as the To addresses, one message per address, each with
-            // that copy address as its only To recipient.
-            szCc = m_szCc; // Copy the Cc Mail Address
+            // Copies and blind copies go out the same way as the To addresses, one message per
+            // address, each with that copy address as its only To recipient.
+            szCc = m_szCc + ";" + m_szBcc; // Copy the Cc and Bcc Mail Addresses
             while (szCc.Length > 0)
             {
                 int nPos = 0;
@@ -446,7 +447,7 @@ namespace EvriDor
                     bRet = bRet | bVal;
                 }
             }
-            // True when at least one To or Cc delivery succeeded; a single failure among several
+            // True when at least one To, Cc or Bcc delivery succeeded; a single failure among several
             // addresses does not make this false.
             return (bRet);
         }
@@ -575,6 +576,9 @@ namespace EvriDor
             {
                 objMessage.Headers.Add((string)headerNameEnumerator.Current, (string)headerValueEnumerator.Current);
             }
+            // The exchanger found below serves this attempt only; the caller's relay is put back
+            // after logging.
+            string szRelay = m_szSMTPServer;
             // DNS Mapping for finding out maileservers : Only if smarthost option is disabled or false...
             if (_deliveryMethod.ToUpper() == @"DIRECT_DELIVERY")
             {
@@ -659,6 +663,7 @@ namespace EvriDor
             // Runs on both success and failure, so every attempt, including a failed first try
             // before the fallback, gets its own log entry.
             DoLogging(bRet);
+            m_szSMTPServer = szRelay;
             return (bRet);
         }
         //************************************************************************
@@ -738,6 +743,9 @@ namespace EvriDor
             {
                 objMessage.Headers.Add(HeaderNameEnumerator.Current, HeaderValueEnumerator.Current);
             }
+            // The exchanger found below serves this attempt only; the caller's relay is put back
+            // after logging.
+            string szRelay = m_szSMTPServer;
             // DNS Mapping for finding out maileservers : Only if smarthost option is disabled or false...
             if (_deliveryMethod.ToUpper() == @"DIRECT_DELIVERY")
             {
@@ -813,6 +821,7 @@ namespace EvriDor
                 //******************************************************************
             }
             DoLogging(bRet);
+            m_szSMTPServer = szRelay;
             return(bRet);
         }
 #pragma warning restore 612
@@ -988,14 +997,14 @@ namespace EvriDor
                 // Only a reply with no error text and at least one answer is examined.
                 if (response.Error == "" && response.header.ANCOUNT > 0)
                 {
-                    // Starts at 999, so only preferences below 999 can be chosen; on a tie the
+                    // Starts above every preference, so the lowest is always found; on a tie the
                     // earlier answer is kept.
-                    int lowest = 999; // Get the lowest preference  
+                    int lowest = int.MaxValue; // Get the lowest preference  
                     foreach (AnswerRR answerRr in response.Answers)
                     {
                         // Convert the record to MX
-                        var mxrecord = (RecordMX) answerRr.RECORD;
-                        // An answer whose record is null is skipped.
+                        var mxrecord = answerRr.RECORD as RecordMX;
+                        // An answer that is not an MX record is skipped.
                         if (mxrecord != null)
                         {
                             // Since we need to get the lowest preference, we should search for all the MX records before using it                            
@@ -1466,8 +1475,8 @@ namespace EvriDor
 
         #region Public Variables
         /// <summary>
-        /// Relay host for non-direct delivery; direct delivery overwrites it with the exchanger
-        /// found, and that host stays set for later recipients whose lookup finds nothing.
+        /// Relay host for non-direct delivery; direct delivery sends each recipient through the
+        /// exchanger its lookup finds, and through this relay when it finds none.
         /// </summary>
         public string m_szSMTPServer;
         /// <summary>
