@@ -8,9 +8,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Novell.Directory.Ldap;
 
 namespace System.DirectoryServices
@@ -33,7 +35,26 @@ namespace System.DirectoryServices
 		private string m_DN;
 		private PropertyCollection m_Properties;
 		private string m_NewClass;
-		private LdapConnection m_Connection;
+
+		/// <summary>
+		/// One bound connection per server and account for the life of the process, as ADSI keeps
+		/// its connections: entries share it, and closing an entry leaves it open. They are closed
+		/// when the process ends, before the runtime aborts the threads still running (a reader
+		/// thread aborted then can crash Mono 6.8).
+		/// </summary>
+		private static readonly Dictionary<string, LdapConnection> s_Connections = new Dictionary<string, LdapConnection>();
+
+		static DirectoryEntry()
+		{
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+			{
+				lock (s_Connections)
+				{
+					foreach (LdapConnection connection in s_Connections.Values)
+						Disconnect(connection);
+				}
+			};
+		}
 
 		public DirectoryEntry(string path) : this(path, null, null)
 		{
@@ -175,19 +196,17 @@ namespace System.DirectoryServices
 			}
 		}
 
+		/// <summary>The entry's connection is shared and stays open (see s_Connections).</summary>
 		public void Close()
 		{
-			if (m_Connection != null)
-			{
-				Disconnect(m_Connection);
-				m_Connection = null;
-			}
 		}
 
 		/// <summary>
 		/// Novell's Disconnect aborts the connection's reader thread, which Mono 6.8 cannot do
-		/// safely (the runtime asserts). With the reader unset it only closes the socket, and the
-		/// reader thread then ends by itself.
+		/// safely (the runtime asserts), or closes the stream the reader thread is reading, whose
+		/// ObjectDisposedException nobody catches. So the socket's receive side is shut first: the
+		/// reader thread meets the end of the stream, closes the connection itself and ends, and
+		/// only then is the connection disconnected.
 		/// </summary>
 		internal static void Disconnect(LdapConnection connection)
 		{
@@ -195,7 +214,19 @@ namespace System.DirectoryServices
 			{
 				const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 				object inner = typeof(LdapConnection).GetProperty("Connection", Private).GetValue(connection, null);
-				inner.GetType().GetField("reader", Private).SetValue(inner, null);
+				Thread reader = (Thread)inner.GetType().GetField("reader", Private).GetValue(inner);
+				TcpClient socket = (TcpClient)inner.GetType().GetField("socket", Private).GetValue(inner);
+				try
+				{
+					socket.Client.Shutdown(SocketShutdown.Receive);
+				}
+				catch (Exception)
+				{
+					// Closed already: the server ended the connection, and the reader with it.
+				}
+				// A reader that has not ended by then is left to its connection, not closed under it.
+				if (reader != null && !reader.Join(5000))
+					return;
 				connection.Disconnect();
 			}
 			catch (Exception)
@@ -212,27 +243,7 @@ namespace System.DirectoryServices
 		{
 			try
 			{
-				if (m_Connection == null)
-				{
-					if (string.IsNullOrEmpty(m_Server))
-						throw new DirectoryServicesCOMException("The specified domain either does not exist or could not be contacted (no AD_DOMAIN_CONTROLLER set).", null);
-					string[] hostPort = m_Server.Split(':');
-					LdapConnection connection = new LdapConnection();
-					// Its finalizer would disconnect the unsafe way (see Disconnect).
-					GC.SuppressFinalize(connection);
-					connection.Connect(hostPort[0], hostPort.Length > 1 ? int.Parse(hostPort[1]) : 389);
-					try
-					{
-						connection.Bind(LdapConnection.Ldap_V3, m_User ?? "", m_Password ?? "");
-					}
-					catch (LdapException)
-					{
-						Disconnect(connection);
-						throw;
-					}
-					m_Connection = connection;
-				}
-				return action(m_Connection);
+				return action(Connection());
 			}
 			catch (LdapException ex)
 			{
@@ -241,10 +252,45 @@ namespace System.DirectoryServices
 			}
 		}
 
+		/// <summary>The shared connection for this entry's server and account; one that the server
+		/// has closed is replaced.</summary>
+		private LdapConnection Connection()
+		{
+			if (string.IsNullOrEmpty(m_Server))
+				throw new DirectoryServicesCOMException("The specified domain either does not exist or could not be contacted (no AD_DOMAIN_CONTROLLER set).", null);
+			string key = m_Server + "\n" + m_User + "\n" + m_Password;
+			lock (s_Connections)
+			{
+				LdapConnection connection;
+				if (s_Connections.TryGetValue(key, out connection) && connection.Connected)
+					return connection;
+				string[] hostPort = m_Server.Split(':');
+				connection = new LdapConnection();
+				// Its finalizer would disconnect the unsafe way (see Disconnect).
+				GC.SuppressFinalize(connection);
+				connection.Connect(hostPort[0], hostPort.Length > 1 ? int.Parse(hostPort[1]) : 389);
+				try
+				{
+					connection.Bind(LdapConnection.Ldap_V3, m_User ?? "", m_Password ?? "");
+				}
+				catch (LdapException)
+				{
+					Disconnect(connection);
+					throw;
+				}
+				s_Connections[key] = connection;
+				return connection;
+			}
+		}
+
 		private static LdapEntry ReadRootDSE(LdapConnection connection)
 		{
 			LdapSearchResults results = connection.Search("", LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "*", "+" }, false);
-			return results.next();
+			LdapEntry entry = results.next();
+			// The search is read to its end, so that no reply is left outstanding.
+			while (results.hasMore())
+				results.next();
+			return entry;
 		}
 
 		internal static string FirstRdn(string dn)
