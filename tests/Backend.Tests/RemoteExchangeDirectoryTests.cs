@@ -21,6 +21,17 @@ namespace Backend.Tests
             return new RemoteExchange("localhost", DirectoryServer.Admin, DirectoryServer.Password);
         }
 
+        /// <summary>A second directory, made the default domain controller, that lacks the org OU:
+        /// only the caller's DomainController has it.</summary>
+        private static DirectoryServer DefaultWithoutOrgOU()
+        {
+            DirectoryServer other = new DirectoryServer();
+            other.Delete("CN=Org1_DL," + DirectoryServer.OrgOU);
+            other.Delete("CN=erin," + DirectoryServer.OrgOU);
+            other.Delete(DirectoryServer.OrgOU);
+            return other;
+        }
+
         [Fact]
         public void SetUPNSuffixAddsTheDomainToTheOrgOU()
         {
@@ -57,7 +68,9 @@ namespace Backend.Tests
         public void MoveGroupsToOrgOUMovesTheDomainsGroups()
         {
             RemoteExchange exchange = NewExchange();
-            Assert.Equal(1, exchange.MoveGroupsToOrgOU("alpha.test", DirectoryServer.OrgOU));
+            exchange.DomainController = "127.0.0.1:" + m_Directory.Port;
+            using (DefaultWithoutOrgOU())
+                Assert.Equal(1, exchange.MoveGroupsToOrgOU("alpha.test", DirectoryServer.OrgOU));
             Assert.True(m_Directory.Exists("CN=Sales," + DirectoryServer.OrgOU));
             Assert.True(m_Directory.Exists("CN=Ops," + DirectoryServer.Users));
             Assert.False(m_Directory.Exists("CN=Org1_DL," + DirectoryServer.Users));
@@ -70,7 +83,9 @@ namespace Backend.Tests
         public void AddUsersToOrgGroupFillsTheDefaultGroup()
         {
             RemoteExchange exchange = NewExchange();
-            Assert.Equal(1, exchange.AddUsersToOrgGroup("alpha.test", "Org1", DirectoryServer.OrgOU));
+            exchange.DomainController = "127.0.0.1:" + m_Directory.Port;
+            using (DefaultWithoutOrgOU())
+                Assert.Equal(1, exchange.AddUsersToOrgGroup("alpha.test", "Org1", DirectoryServer.OrgOU));
             Assert.Equal(1, exchange.AddUsersToOrgGroup("alpha.test", "Org1", DirectoryServer.OrgOU));
             string[] members = m_Directory.Read("CN=Org1_DL," + DirectoryServer.OrgOU, "member");
             Assert.Equal(4, members.Length);

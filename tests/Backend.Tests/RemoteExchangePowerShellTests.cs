@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Reflection;
+using System.Xml;
 using SyreTra;
 using Xunit;
 
@@ -24,14 +27,29 @@ namespace Backend.Tests
         [Fact]
         public void CheckConnectivityOpensTheSession()
         {
-            RemoteExchange exchange = NewExchange();
-            Assert.True(exchange.CheckConnectivity());
-            Assert.Equal("Retrieved 2 global address lists.", exchange.ErrorReason);
+            Assert.Equal("Retrieved 2 global address lists.", CheckTwiceAndDrop(DirectoryServer.Password));
+            Assert.Contains("Access is denied", CheckTwiceAndDrop("wrong"));
+            // A dropped session's engine is finalized without touching its runspace, which may be
+            // gone already; an exception there would end the process.
+            object engine = Activator.CreateInstance(typeof(RemoteExchange).Assembly.GetType("SyreTra.HCRemotePowerShellEngine"), true);
+            GC.SuppressFinalize(engine);
+            engine.GetType().GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(engine, null);
 
-            Assert.False(new RemoteExchange("no-such-host.invalid", DirectoryServer.Admin, DirectoryServer.Password).CheckConnectivity());
-            RemoteExchange wrongPassword = new RemoteExchange("localhost", DirectoryServer.Admin, "wrong");
-            Assert.False(wrongPassword.CheckConnectivity());
-            Assert.Contains("Access is denied", wrongPassword.ErrorReason);
+            // A failed connect is not kept: the next call connects again and reports its own error.
+            RemoteExchange noHost = new RemoteExchange("no-such-host.invalid", DirectoryServer.Admin, DirectoryServer.Password);
+            Assert.False(noHost.CheckConnectivity());
+            Assert.Equal(0, noHost.ImportDistributionGroups("alpha.test", "Org1"));
+            Assert.Contains("Could not resolve host", noHost.ErrorReason);
+        }
+
+        /// <summary>Checks twice (the same result both times), then drops the RemoteExchange without
+        /// CommitLog; returns the second check's ErrorReason.</summary>
+        private static string CheckTwiceAndDrop(string szPassword)
+        {
+            RemoteExchange exchange = new RemoteExchange("localhost", DirectoryServer.Admin, szPassword);
+            bool bFirst = exchange.CheckConnectivity();
+            Assert.Equal(bFirst, exchange.CheckConnectivity());
+            return exchange.ErrorReason;
         }
 
         [Fact]
@@ -46,8 +64,7 @@ namespace Backend.Tests
             Assert.Empty(m_Directory.Read("CN=carl," + DirectoryServer.Users, "extensionAttribute2"));
 
             Assert.Equal(0, exchange.ImportMailboxes("alpha.test", "OU=Missing,OU=Hosting," + DirectoryServer.Base, "Org1"));
-            // The error reader holds ErrorRecords wrapped in PSObject, so RunScript keeps only the command.
-            Assert.StartsWith("Command: get-mailbox -ResultSize 'Unlimited'  -OrganizationalUnit 'OU=Missing,", exchange.ErrorReason);
+            Assert.StartsWith("The operation couldn't be performed because object 'OU=Missing,", exchange.ErrorReason);
         }
 
         [Fact]
@@ -55,6 +72,7 @@ namespace Backend.Tests
         {
             RemoteExchange exchange = NewExchange();
             Assert.Equal(1, exchange.ImportDistributionGroups("alpha.test", "Org1"));
+            Assert.Equal("1 distribution groups imported successfully.", exchange.ErrorReason);
             string group = "CN=sales@alpha.test," + DirectoryServer.Users;
             Assert.True(m_Directory.Exists(group));
             Assert.False(m_Directory.Exists("CN=Sales," + DirectoryServer.Users));
@@ -74,16 +92,27 @@ namespace Backend.Tests
             Assert.Empty(m_Directory.Read("CN=ann," + DirectoryServer.Users, "msExchAddressBookPolicyLink"));
 
             Assert.Equal(0, exchange.SetMailboxesABP("Org2", DirectoryServer.OrgOU));
+            Assert.Contains("'Org2_ABP' couldn't be found", exchange.ErrorReason);
         }
 
         [Fact]
         public void CheckVirtualOrganizationExistsNeedsAllThreeLists()
         {
+            TestEnvironment.SetValue("Logging", "HCMail", 1);
+            string log = Path.Combine(TestEnvironment.InstallPath, "Logs", "HCMail-" + DateTime.Now.ToString("dd-MM-yy") + ".xml");
+            File.Delete(log);
             RemoteExchange exchange = NewExchange();
             Assert.Equal(1, exchange.CheckVirtualOrganizationExists("Org1"));
             Assert.Equal("Address List: Org1_OAB exist in Exchange Server", exchange.ErrorReason);
             m_Directory.Delete("CN=Org1_AL," + DirectoryServer.Lists);
             Assert.Equal(0, exchange.CheckVirtualOrganizationExists("Org1"));
+            Assert.Contains("'Org1_AL' couldn't be found", exchange.ErrorReason);
+            exchange.CommitLog();
+            TestEnvironment.SetValue("Logging", "HCMail", 0);
+
+            XmlDocument saved = new XmlDocument();
+            saved.Load(log);
+            Assert.Equal("finished", saved.SelectSingleNode("//module-method[@result='True']/sub-method-list/sub-method[@name='CheckALExists']/@status").Value);
         }
 
         [Fact]
@@ -97,6 +126,7 @@ namespace Backend.Tests
 
             m_Directory.Delete("CN=alpha.test_OAB," + DirectoryServer.Lists);
             Assert.False(exchange.UpdateDomainAddressLists("alpha.test"));
+            Assert.Contains("'alpha.test_OAB' couldn't be found", exchange.ErrorReason);
         }
     }
 }

@@ -176,8 +176,9 @@ namespace SyreTra
         /// <returns></returns>
         public Boolean InitializeRemotePowerShellEx(String szUser, String szPwd, String szHostName)
         {
-            // Creates and connects the engine only once. Later calls return true without checking
-            // whether the user or host arguments differ from the stored ones.
+            // Creates and connects the engine once; a failed connect drops it, so the next call
+            // connects again. Later calls return true without checking whether the user or host
+            // arguments differ from the stored ones.
             if (m_PowerShellEngine == null)
             {
                 m_szUser = szUser;
@@ -193,6 +194,7 @@ namespace SyreTra
                     return true;
                 }
                 m_szError = m_PowerShellEngine.ErrorMsg;
+                m_PowerShellEngine = null;
                 return false;
             }           
             return true;
@@ -421,15 +423,9 @@ namespace SyreTra
                     m_szError = "";
                     if (output != null && output.Count > 0)
                     {
-                        // Only the first item read from the error stream is examined, and only if
-                        // it is itself a collection of error records.
-                        Collection<ErrorRecord> errors = output.Read() as Collection<ErrorRecord>;
-                        if (errors != null)
+                        foreach (Object o in output.ReadToEnd())
                         {
-                            foreach (ErrorRecord er in errors)
-                            {
-                                m_szError += er.Exception.Message;
-                            }
+                            m_szError += o.ToString();
                         }
                     }
                     else if (objectList == null)
@@ -464,13 +460,9 @@ namespace SyreTra
             m_szError = "";
             if (output != null && output.Count > 0)
             {
-                Collection<ErrorRecord> errors = output.Read() as Collection<ErrorRecord>;
-                if (errors != null)
+                foreach (Object o in output.ReadToEnd())
                 {
-                    foreach (ErrorRecord er in errors)
-                    {
-                        m_szError += er.Exception.Message;
-                    }
+                    m_szError += o.ToString();
                 }
                 // ErrorMsg keeps the error text here instead of the "Retrieved" summary.
                 return objectList;
@@ -502,13 +494,9 @@ namespace SyreTra
             m_szError = "";
             if (output != null && output.Count > 0)
             {
-                Collection<ErrorRecord> errors = output.Read() as Collection<ErrorRecord>;
-                if (errors != null)
+                foreach (Object o in output.ReadToEnd())
                 {
-                    foreach (ErrorRecord er in errors)
-                    {
-                        m_szError += er.Exception.Message;
-                    }
+                    m_szError += o.ToString();
                 }
                 return objectList;
             }
@@ -540,13 +528,9 @@ namespace SyreTra
             m_szError = "";
             if (output != null && output.Count > 0)
             {
-                Collection<ErrorRecord> errors = output.Read() as Collection<ErrorRecord>;
-                if (errors != null)
+                foreach (Object o in output.ReadToEnd())
                 {
-                    foreach (ErrorRecord er in errors)
-                    {
-                        m_szError += er.Exception.Message;
-                    }
+                    m_szError += o.ToString();
                 }
                 return objectList;
             }
@@ -579,13 +563,9 @@ namespace SyreTra
                 m_szError = "";
                 if (output != null && output.Count > 0)
                 {
-                    Collection<ErrorRecord> errors = output.Read() as Collection<ErrorRecord>;
-                    if (errors != null)
+                    foreach (Object o in output.ReadToEnd())
                     {
-                        foreach (ErrorRecord er in errors)
-                        {
-                            m_szError += er.Exception.Message;
-                        }
+                        m_szError += o.ToString();
                     }
                 }
                 else if (objectList != null)
@@ -623,13 +603,9 @@ namespace SyreTra
                 m_szError = "";
                 if (output != null && output.Count > 0)
                 {
-                    Collection<ErrorRecord> errors = output.Read() as Collection<ErrorRecord>;
-                    if (errors != null)
+                    foreach (Object o in output.ReadToEnd())
                     {
-                        foreach (ErrorRecord er in errors)
-                        {
-                            m_szError += er.Exception.Message;
-                        }
+                        m_szError += o.ToString();
                     }
                 }
                 else if (objectList != null)
@@ -695,13 +671,9 @@ namespace SyreTra
             objectList = m_PowerShellEngine.PipelineInvokePSScript(szCmd, out output);
             if (output != null && output.Count > 0)
             {
-                Collection<ErrorRecord> errors = output.Read() as Collection<ErrorRecord>;
-                if (errors != null)
+                foreach (Object o in output.ReadToEnd())
                 {
-                    foreach (ErrorRecord er in errors)
-                    {
-                        m_szError += er.Exception.Message;
-                    }
+                    m_szError += o.ToString();
                 }
                 m_szError += "Command: " + szCmd;
                 return objectList;
@@ -738,13 +710,9 @@ namespace SyreTra
                 
                 if (output != null && output.Count > 0)
                 {
-                    Collection<ErrorRecord> errors = output.Read() as Collection<ErrorRecord>;
-                    if (errors != null)
+                    foreach (Object o in output.ReadToEnd())
                     {
-                        foreach (ErrorRecord er in errors)
-                        {
-                            m_szError += er.Exception.Message;
-                        }
+                        m_szError += o.ToString();
                     }
                 }
                 // Only the first result is kept and the rest are ignored. Null is returned when

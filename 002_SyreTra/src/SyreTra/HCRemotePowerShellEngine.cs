@@ -22,12 +22,11 @@ namespace SyreTra
         private PSObject psSession;
 
         /// <summary>
-        /// The finalizer calls Dispose(true), so managed objects are touched during finalization,
-        /// and myRunSpace is closed without a null check.
+        /// The finalizer calls Dispose(false), so no managed object is touched during finalization.
         /// </summary>
         ~HCRemotePowerShellEngine()
         {
-            Dispose(true);
+            Dispose(false);
         }
 
         /// <summary>

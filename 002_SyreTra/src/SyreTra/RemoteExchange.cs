@@ -389,9 +389,12 @@ namespace SyreTra
                         m_Logger.EndMainMethod("True", "0", "72300001", m_szErrorMsg);
                     }
                 }
-                // This overwrites the count message set above, so ErrorReason carries the
-                // PowerShell message afterwards.
-                m_szErrorMsg = m_PowerShell.ErrorMsg;
+                // The PowerShell message is taken only when the import failed; a success keeps
+                // the count message set above.
+                if (sReturn == 0)
+                {
+                    m_szErrorMsg = m_PowerShell.ErrorMsg;
+                }
             }
             catch (Exception e)
             {
@@ -471,9 +474,7 @@ namespace SyreTra
             int nLastError = 0;
             string szErrorDescription = "";
 
-            // Built with no org or DC, unlike the user move, so any DC set on this object is not
-            // passed on.
-            HCOrgUnit AD = new HCOrgUnit("", "");
+            HCOrgUnit AD = new HCOrgUnit(szOrgOU, m_szDC);
 
             m_Logger.AddMainMethod("MoveGroupsToDomainOU");
             m_Logger.AddMainMethodArgument("MailDomain", szMailDomainName);
@@ -520,8 +521,7 @@ namespace SyreTra
             int nLastError = 0;
             string szErrorDescription = "";
 
-            // Also has no org or DC. The org name goes to the call instead.
-            HCOrgUnit AD = new HCOrgUnit("", "");
+            HCOrgUnit AD = new HCOrgUnit(szOrgOU, m_szDC);
 
             m_Logger.AddMainMethod("AddUsersToDomainGroup");
             m_Logger.AddMainMethodArgument("MailDomain", szMailDomainName);
@@ -635,10 +635,10 @@ namespace SyreTra
 
                     m_Logger.AddSubMethod("CheckALExists");
                     m_Logger.AddSubMethodArgument("Name", szALName);
-                    // The _AL check opens no sub-entry of its own, and its success never calls
-                    // EndSubMethod.
                     if (m_PowerShell.CheckAddressListExists(szALName, 2) == true)
                     {
+                        m_Logger.EndSubMethod("True", "0", "Action successfully performed");
+
                         m_Logger.AddSubMethod("CheckOABExists");
                         m_Logger.AddSubMethodArgument("Name", szOABName);
                         if (m_PowerShell.CheckAddressListExists(szOABName, 3) == true)
@@ -649,9 +649,7 @@ namespace SyreTra
                             m_Logger.EndMainMethod("True", "0", "72300111", "Operation Completed Succesfully");
                         }
                     }
-                    // When _AL or _OAB is missing, m_szErrorMsg keeps its earlier value instead of
-                    // the PowerShell error.
-                    m_szErrorMsg = (sReturn == 1) ? m_PowerShell.ErrorMsg : m_szErrorMsg;
+                    m_szErrorMsg = m_PowerShell.ErrorMsg;
                 }
                 else
                 {
