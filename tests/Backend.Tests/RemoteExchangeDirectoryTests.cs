@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Xml;
 using SyreTra;
 using Xunit;
@@ -100,9 +99,7 @@ namespace Backend.Tests
         [Fact]
         public void CommitLogWritesTheSessionToTheHCMailLog()
         {
-            TestEnvironment.SetValue("Logging", "HCMail", 1);
-            string log = Path.Combine(TestEnvironment.InstallPath, "Logs", "HCMail-" + DateTime.Now.ToString("dd-MM-yy") + ".xml");
-            File.Delete(log);
+            string log = TestEnvironment.StartHCMailLog();
             RemoteExchange exchange = NewExchange();
             exchange.MoveGroupsToOrgOU("alpha.test", "OU=Missing,OU=Hosting," + DirectoryServer.Base);
             exchange.CommitLog();

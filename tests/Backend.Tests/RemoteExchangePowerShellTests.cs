@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using System.Xml;
 using SyreTra;
@@ -98,9 +97,7 @@ namespace Backend.Tests
         [Fact]
         public void CheckVirtualOrganizationExistsNeedsAllThreeLists()
         {
-            TestEnvironment.SetValue("Logging", "HCMail", 1);
-            string log = Path.Combine(TestEnvironment.InstallPath, "Logs", "HCMail-" + DateTime.Now.ToString("dd-MM-yy") + ".xml");
-            File.Delete(log);
+            string log = TestEnvironment.StartHCMailLog();
             RemoteExchange exchange = NewExchange();
             Assert.Equal(1, exchange.CheckVirtualOrganizationExists("Org1"));
             Assert.Equal("Address List: Org1_OAB exist in Exchange Server", exchange.ErrorReason);

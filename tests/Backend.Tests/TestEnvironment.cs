@@ -51,6 +51,15 @@ namespace Backend.Tests
                 key.DeleteValue(szName, false);
         }
 
+        /// <summary>Turns HCMail logging on and returns today's HCMail log file, removed first.</summary>
+        public static string StartHCMailLog()
+        {
+            SetValue("Logging", "HCMail", 1);
+            string log = Path.Combine(InstallPath, "Logs", "HCMail-" + DateTime.Now.ToString("dd-MM-yy") + ".xml");
+            File.Delete(log);
+            return log;
+        }
+
         /// <summary>A new empty folder under the run's root.</summary>
         public static string NewFolder()
         {
