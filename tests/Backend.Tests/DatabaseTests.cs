@@ -83,6 +83,13 @@ namespace Backend.Tests
             Assert.Equal("3", paged.SelectSingleNode("/notes/recordcount").InnerText);
             Assert.Equal("second", paged.SelectSingleNode("/notes/notes-recordrow/notes-Title").InnerText);
 
+            // Output values arrive when the reader is closed, and outParams still shows them.
+            SqlDataReader pageReader;
+            db.RunProc("tsPage", new[] { db.MakeInParam("@From", SqlDbType.Int, 0, int.Parse(firstId)), db.MakeOutParam("@TotalRecords", SqlDbType.Int, 0) }, out pageReader, out outParams);
+            while (pageReader.Read()) { }
+            pageReader.Close();
+            Assert.Equal(3, (int)outParams["@TotalRecords"].Value);
+
             XmlReader xmlReader;
             db.RunProc("tsNoteXml", new[] { db.MakeInParam("@Title", SqlDbType.NVarChar, 100, "first") }, out xmlReader);
             Assert.True(xmlReader.Read());
@@ -117,10 +124,19 @@ namespace Backend.Tests
         {
             CHCDBHandler committed = new CHCDBHandler(true);
             committed.ExecuteNonQuery("INSERT INTO tblNotes (Title) VALUES ('kept')");
+            // Table reads and adapters join the transaction, and closing a reader leaves it open.
+            using (SqlDataReader reader = committed.GetTable("tblNotes", new[] { "Title" }, "Title = 'kept'"))
+                Assert.True(reader.Read());
+            DataTable table = new DataTable();
+            committed.CreateAdapter("SELECT Title FROM tblNotes").Fill(table);
+            Assert.Equal(3, table.Rows.Count);
             committed.CommitTransaction();
             CHCDBHandler rolledBack = new CHCDBHandler(true);
             rolledBack.ExecuteNonQuery("INSERT INTO tblNotes (Title) VALUES ('dropped')");
             rolledBack.RollBackTransaction();
+            // After commit or rollback the same handler runs its next command on its own.
+            Assert.Equal("1", committed.ExecuteScalar("SELECT COUNT(*) FROM tblNotes WHERE Title = 'kept'"));
+            Assert.Equal("0", rolledBack.ExecuteScalar("SELECT COUNT(*) FROM tblNotes WHERE Title = 'dropped'"));
 
             CHCDBHandler db = new CHCDBHandler();
             Assert.Equal("1", db.ExecuteScalar("SELECT COUNT(*) FROM tblNotes WHERE Title = 'kept'"));
@@ -136,7 +152,8 @@ namespace Backend.Tests
             // A password of 44 characters or more is taken as coded, and no coder is available.
             Database.UsePassword(new string('x', 44));
             Assert.EndsWith(";pwd=;", db.getConnectionString());
-            Assert.Throws<InvalidOperationException>(() => db.ExecuteScalar("SELECT 1"));
+            // The failed login itself reaches the caller.
+            Assert.Throws<SqlException>(() => db.ExecuteScalar("SELECT 1"));
         }
 
         [Fact]
@@ -152,10 +169,22 @@ namespace Backend.Tests
             CHCCollections outParams;
             Database.Run("CREATE PROCEDURE tsCount AS BEGIN RETURN (SELECT COUNT(*) FROM tblNotes); END");
             Assert.Equal(2, sql.RunProc("tsCount", new SqlParameter[0], out outParams));
+            Database.Run("CREATE PROCEDURE tsTitles @TotalRecords INT OUTPUT AS BEGIN SELECT Title FROM tblNotes ORDER BY NoteID; SET @TotalRecords = 42; END");
+            Database.Run("CREATE PROCEDURE tsUncounted @TotalRecords INT OUTPUT AS BEGIN SELECT Title FROM tblNotes; END");
+            SqlDataReader reader;
+            sql.RunProc("tsTitles", new[] { sql.MakeOutParam("@TotalRecords", SqlDbType.Int, 0) }, out reader, out outParams);
+            while (reader.Read()) { }
+            reader.Close();
+            Assert.Equal(42, (int)outParams["@TotalRecords"].Value);
+            // An output left unset counts the rows; a DataSet without a detail table counts 0 details.
+            Assert.Equal("2", Xml(sql.ProcToXML("notes", "tsUncounted", new[] { sql.MakeOutParam("@TotalRecords", SqlDbType.Int, 0) }, out outParams)).SelectSingleNode("/notes/recordcount").InnerText);
+            Assert.Equal("0", Xml(sql.AdvanceXML("notes", sql.GetDataSet("SELECT NoteID AS ResourceId, UserName FROM tblNotes"), 1)).SelectSingleNode("/notes/detail-recordcount").InnerText);
             sql.Dispose();
 
             sql.AdminPass = "wrong";
             Assert.False(sql.CheckConnection());
+            Assert.Throws<SqlException>(() => sql.ExecuteScalar("SELECT 1"));
+            sql.Dispose();
             sql.AdminPass = Database.Password;
             Assert.True(sql.CheckConnection());
 
@@ -179,8 +208,25 @@ namespace Backend.Tests
             EvriDor.Upgrade.CHCSQLHandler committed = new EvriDor.Upgrade.CHCSQLHandler(true);
             committed.szRegisteryKey = @"SOFTWARE\EvriDor\";
             committed.ExecuteNonQuery("INSERT INTO tblNotes (Title) VALUES ('kept')");
+            // Table commands, adapters and readers join the transaction; closing a reader keeps it.
+            using (SqlDataReader reader = committed.GetTable("tblNotes", new[] { "Title" }, "Title = 'kept'"))
+                Assert.True(reader.Read());
+            Assert.Equal(4, Convert.ToInt32(committed.CreateCommand("tblNotes", new[] { "COUNT(*)" }).ExecuteScalar()));
+            committed.GetDataReader("SELECT Title FROM tblNotes").Close();
+            DataTable table = new DataTable();
+            committed.CreateAdapter("SELECT Title FROM tblNotes").Fill(table);
+            Assert.Equal(4, table.Rows.Count);
             committed.CommitTransaction();
             Assert.Equal("4", handler.ExecuteScalar("SELECT COUNT(*) FROM tblNotes"));
+
+            Database.Run("CREATE PROCEDURE tsTitles @TotalRecords INT OUTPUT AS BEGIN SELECT Title FROM tblNotes ORDER BY NoteID; SET @TotalRecords = 42; END");
+            CHCCollections outParams;
+            SqlDataReader titles;
+            handler.RunProc("tsTitles", new[] { handler.MakeOutParam("@TotalRecords", SqlDbType.Int, 0) }, out titles, out outParams);
+            while (titles.Read()) { }
+            titles.Close();
+            Assert.Equal(42, (int)outParams["@TotalRecords"].Value);
+            Assert.Equal("0", Xml(handler.AdvanceXML("notes", handler.GetDataSet("SELECT NoteID AS ResourceId, UserName FROM tblNotes"), 1)).SelectSingleNode("/notes/detail-recordcount").InnerText);
 
             const string oldRoot = @"SOFTWARE\Advanced Communications\Nt Web EvriDor\";
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(oldRoot + "General"))

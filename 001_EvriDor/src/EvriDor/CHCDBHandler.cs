@@ -66,6 +66,7 @@ namespace EvriDor
             m_trans.Rollback();
             m_trans.Dispose();
             m_transState = Enum_TransState.RolledBack;
+            m_bisTransDependent = false;
             Close();
         }
         public void CommitTransaction()
@@ -73,6 +74,7 @@ namespace EvriDor
             m_trans.Commit();
             m_trans.Dispose();
             m_transState = Enum_TransState.Commited;
+            m_bisTransDependent = false;
             Close();
         }
 
@@ -197,6 +199,10 @@ namespace EvriDor
             Open();
 
             SqlCommand cmd = new SqlCommand(tableName, m_con);
+            if (m_bisTransDependent)
+            {
+                cmd.Transaction = m_trans;
+            }
             cmd.CommandType = CommandType.Text;
             if (fieldsName != null)
             {
@@ -226,6 +232,10 @@ namespace EvriDor
             string szFields = "";
             Open();
             SqlCommand cmd = new SqlCommand(tableName, m_con);
+            if (m_bisTransDependent)
+            {
+                cmd.Transaction = m_trans;
+            }
             cmd.CommandType = CommandType.Text;
             if (fieldsName != null)
             {
@@ -252,6 +262,10 @@ namespace EvriDor
         {
             Open();
             SqlDataAdapter da = new SqlDataAdapter(Query, m_con);
+            if (m_bisTransDependent)
+            {
+                da.SelectCommand.Transaction = m_trans;
+            }
             return da;
         }
 
@@ -285,7 +299,7 @@ namespace EvriDor
             Open();
             SqlDataReader sqlDR = null;
             SqlCommand command = CreateCommand(Query);
-            sqlDR = command.ExecuteReader(CommandBehavior.CloseConnection);
+            sqlDR = command.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
             return sqlDR;
         }
 
@@ -296,14 +310,14 @@ namespace EvriDor
         {
             Open();
             SqlCommand cmd = CreateCommand(tableName, fieldsName, " 1=1 ");
-            return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            return cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
         }
 
         public SqlDataReader GetTable(string tableName, string[] fieldsName, string Clause)
         {
             Open();
             SqlCommand cmd = CreateCommand(tableName, fieldsName, Clause);
-            return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            return cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
         }
 
         #endregion
@@ -395,6 +409,7 @@ namespace EvriDor
                     m_trans = m_con.BeginTransaction(IsolationLevel.ReadUncommitted);
                 }
             } catch (Exception) {
+                throw;
             }
 
         }
@@ -574,7 +589,7 @@ namespace EvriDor
             CHCXMLEngine objXmlEngine = new CHCXMLEngine();
             DataSet ds = GetDataSetProc(ProName, prams, out outParams);
             XmlNode xmlNode = objXmlEngine.AddNode(PacketName, "");
-            objXmlEngine.AddNode("recordcount", outParams["@TotalRecords"].Value == null?Convert.ToString(ds.Tables[0].Rows.Count):Convert.ToString(outParams["@TotalRecords"].Value), ref xmlNode);
+            objXmlEngine.AddNode("recordcount", Convert.ToString(outParams["@TotalRecords"].Value) == ""?Convert.ToString(ds.Tables[0].Rows.Count):Convert.ToString(outParams["@TotalRecords"].Value), ref xmlNode);
             foreach (DataRow item in ds.Tables[0].Rows)
             {
                 XmlNode node = objXmlEngine.AddNode(PacketName + "-recordrow", "", ref xmlNode);
@@ -620,7 +635,7 @@ namespace EvriDor
             CHCXMLEngine objXmlEngine = new CHCXMLEngine();
             XmlNode xmlNode = objXmlEngine.AddNode(PacketName, "");
             objXmlEngine.AddNode("recordcount", Convert.ToString(ds.Tables[0].Rows.Count), ref xmlNode);
-            objXmlEngine.AddNode("detail-recordcount", Convert.ToString(ds.Tables[1].Rows.Count), ref xmlNode);
+            objXmlEngine.AddNode("detail-recordcount", ds.Tables.Count > 1 ? Convert.ToString(ds.Tables[1].Rows.Count) : "0", ref xmlNode);
             foreach (DataRow item in ds.Tables[0].Rows)
             {
                 XmlNode node = objXmlEngine.AddNode(PacketName + "-recordrow", "", ref xmlNode);
@@ -737,7 +752,8 @@ namespace EvriDor
             {
                 value = value.Substring(0, value.LastIndexOf("_", index));
                 index = value.Length;
-                value = value.Substring(0, value.LastIndexOf("_", index));
+                if (value.LastIndexOf("_", index) != -1)
+                    value = value.Substring(0, value.LastIndexOf("_", index));
                 return value;
             }
             else return value;
@@ -792,7 +808,7 @@ namespace EvriDor
             Open();
             SqlParameter[] pramsSql = null;
             SqlCommand cmd = this.CreateCommand(procName, pramsSql);
-            dataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            dataReader = cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
         }
         //Method runs Stored Procedure
         public int RunProc(string procName, SqlParameter[] prams, out CHCCollections outParams)
@@ -833,7 +849,7 @@ namespace EvriDor
         {
             Open();
             SqlCommand cmd = this.CreateCommand(procName, prams);
-            dataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            dataReader = cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
         }
         //Method runs Stored Procedure with parameter(s) and returns XML reader object.
         public void RunProc(string procName, SqlParameter[] prams, out XmlReader xmlDataReader)
@@ -847,13 +863,13 @@ namespace EvriDor
         {
             Open();
             SqlCommand cmd = this.CreateCommand(procName, prams);
-            dataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            dataReader = cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
             outParams = new CHCCollections();
             foreach (SqlParameter s in cmd.Parameters)
             {
                 if (s.Direction != ParameterDirection.Input)
                 {
-                    CHCParameters objCHCParameters = new CHCParameters(s.ParameterName, s.Value);
+                    CHCParameters objCHCParameters = new CHCParameters(s);
                     outParams.Add(objCHCParameters);
                 }
             }

@@ -95,6 +95,7 @@ namespace EvriDor
 			m_trans.Rollback();
 			m_trans.Dispose();
 			m_transState = Enum_TransState.RolledBack;
+			m_bisTransDependent = false;
 			this.Close();
 		}//End RollBackTransaction
 
@@ -103,6 +104,7 @@ namespace EvriDor
             m_trans.Commit();
             m_trans.Dispose();
             m_transState = Enum_TransState.Commited;
+            m_bisTransDependent = false;
             this.Close();
         }//End CommitTransaction
 
@@ -236,6 +238,10 @@ namespace EvriDor
 			this.Open();
 			
 			cmd = new SqlCommand(tableName,m_con);
+			if(this.m_bisTransDependent == true)
+			{
+				cmd.Transaction = m_trans;
+			}//End -- if
 			cmd.CommandType = CommandType.Text;
 			
 			if(fieldsName != null)
@@ -268,6 +274,10 @@ namespace EvriDor
 			this.Open();
 			
 			cmd = new SqlCommand(tableName, m_con);
+			if(this.m_bisTransDependent == true)
+			{
+				cmd.Transaction = m_trans;
+			}//End -- if
 			cmd.CommandType = CommandType.Text;
 
 			if(fieldsName != null)
@@ -299,6 +309,10 @@ namespace EvriDor
 			
 
             sqlAdapter = new SqlDataAdapter(Query, m_con);
+            if (this.m_bisTransDependent == true)
+            {
+                sqlAdapter.SelectCommand.Transaction = m_trans;
+            }//End -- if
 
 			return sqlAdapter;
 		}//End CreateAdapter
@@ -341,7 +355,7 @@ namespace EvriDor
 			SqlDataReader sqlReader = null;
 			SqlCommand cmd = this.CreateCommand(Query);
 
-            sqlReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            sqlReader = cmd.ExecuteReader(this.m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 			
 			return sqlReader;
 		}//End GetDataReader
@@ -352,7 +366,7 @@ namespace EvriDor
 			
 			SqlCommand cmd = this.CreateCommand(tableName, fieldsName," 1=1 ");
 
-            return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            return cmd.ExecuteReader(this.m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 		}//End GetTable
 		
 		
@@ -362,7 +376,7 @@ namespace EvriDor
 			
 			SqlCommand cmd = this.CreateCommand(tableName, fieldsName, Clause);
 
-            return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            return cmd.ExecuteReader(this.m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 		}//End GetTable
 
 
@@ -465,7 +479,7 @@ namespace EvriDor
 			}
 			catch (Exception)
 			{
-                return;
+                throw;
             }//End -- catch
         }//End Open
 
@@ -500,7 +514,14 @@ namespace EvriDor
         {
             bool bIsConnected = false;
 
-            this.Open();
+            // A connection that cannot be opened is reported as false, not thrown.
+            try
+            {
+                this.Open();
+            }
+            catch (Exception)
+            {
+            }//End -- catch
 
             if (m_con != null && m_con.State == ConnectionState.Open)
             {
@@ -621,7 +642,7 @@ namespace EvriDor
             DataSet ds = GetDataSetProc(ProName, prams, out outParams);
 
             XmlNode nodeData = chcXMLE.AddNode(PacketName, "");
-            chcXMLE.AddNode("recordcount", outParams["@TotalRecords"].Value == null ? ds.Tables[0].Rows.Count.ToString() : outParams["@TotalRecords"].Value.ToString(), ref nodeData);
+            chcXMLE.AddNode("recordcount", Convert.ToString(outParams["@TotalRecords"].Value) == "" ? ds.Tables[0].Rows.Count.ToString() : outParams["@TotalRecords"].Value.ToString(), ref nodeData);
 
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
@@ -663,7 +684,7 @@ namespace EvriDor
 
             XmlNode nodeData = chcXMLE.AddNode(PacketName, "");
             chcXMLE.AddNode("recordcount", ds.Tables[0].Rows.Count.ToString(), ref nodeData);
-            chcXMLE.AddNode("detail-recordcount", ds.Tables[1].Rows.Count.ToString(), ref nodeData);
+            chcXMLE.AddNode("detail-recordcount", ds.Tables.Count > 1 ? ds.Tables[1].Rows.Count.ToString() : "0", ref nodeData);
             
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
@@ -734,7 +755,7 @@ namespace EvriDor
             SqlParameter[] prams = null;
             SqlCommand cmd = this.CreateCommand(procName, prams);
 
-            dataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            dataReader = cmd.ExecuteReader(this.m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 		}//End RunProc
 
 
@@ -788,7 +809,7 @@ namespace EvriDor
 			this.Open();
 			SqlCommand cmd = this.CreateCommand(procName, prams);
 
-            dataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            dataReader = cmd.ExecuteReader(this.m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 		}//End RunProc
 
 
@@ -798,7 +819,7 @@ namespace EvriDor
 
             SqlCommand cmd = this.CreateCommand(procName, prams);
 
-            dataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            dataReader = cmd.ExecuteReader(this.m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
             outParams = new CHCCollections();
             CHCParameters objParams;
 
@@ -806,7 +827,7 @@ namespace EvriDor
             {
                 if (sqlP.Direction != ParameterDirection.Input)
                 {
-                    objParams = new CHCParameters(sqlP.ParameterName, sqlP.Value);
+                    objParams = new CHCParameters(sqlP);
                     outParams.Add(objParams);
                 }//End -- if
             }//End -- foreach

@@ -22,7 +22,7 @@ namespace EvriDor
             {
                 RegistryKey keyPlatform = Registry.LocalMachine;
                 RegistryKey skeyHead = keyPlatform.OpenSubKey(this.szRegisteryKey + Head);
-                String szValue = skeyHead.GetValue(Key).ToString();
+                String szValue = skeyHead.GetValue(Key, "0").ToString();
                 skeyHead.Close();
                 keyPlatform.Close();
                 return szValue;

@@ -29,6 +29,7 @@ namespace EvriDor.Upgrade
 			RegistryKey Regkey = Registry.LocalMachine;
 			RegistryKey Regkey1 = Regkey.OpenSubKey(m_szRegisteryKey + szHead );
 			string szValue= Regkey1.GetValue(szKey).ToString();
+			Regkey1.Close();
 			return szValue; 
 		}
 
@@ -37,6 +38,7 @@ namespace EvriDor.Upgrade
 			RegistryKey Regkey = Registry.LocalMachine;
 			RegistryKey Regkey1 = Regkey.OpenSubKey(m_szRegisteryKey + szHead);
 			string[] szValue= Regkey1.GetSubKeyNames();
+			Regkey1.Close();
 			return szValue;
 		}
 
@@ -181,6 +183,7 @@ namespace EvriDor.Upgrade
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 		}
 		

@@ -76,8 +76,8 @@ namespace EvriDor.Upgrade
 
 
 		/// <summary>
-		/// Rolls back, then closes the connection. After this the state is RolledBack, so later
-		/// Open calls in transaction mode do not start a new transaction unless BeginTransaction is
+		/// Rolls back, then closes the connection. After this the handler leaves transaction mode:
+		/// later commands reopen the connection and run on their own until BeginTransaction is
 		/// called again.
 		/// </summary>
 		public override void RollBackTransaction()
@@ -85,18 +85,20 @@ namespace EvriDor.Upgrade
 			m_trans.Rollback();
 			m_trans.Dispose();
 			m_transState= Enum_TransState.RolledBack;
+			m_bisTransDependent = false;
 			this.Close();
 		}
 
 		/// <summary>
-		/// Commits and closes the connection. The state becomes Commited, which Open does not treat
-		/// as Begin, so a new transaction needs another BeginTransaction call.
+		/// Commits and closes the connection. The handler leaves transaction mode, as after a
+		/// rollback, so a new transaction needs another BeginTransaction call.
 		/// </summary>
 		public override void CommitTransaction()
 		{
 			m_trans.Commit();
 			m_trans.Dispose();
 			m_transState= Enum_TransState.Commited;
+			m_bisTransDependent = false;
 			this.Close();
 		}
 		#endregion
@@ -106,6 +108,7 @@ namespace EvriDor.Upgrade
 			RegistryKey Regkey = Registry.LocalMachine;
 			RegistryKey Regkey1 = Regkey.OpenSubKey(szRegisteryKey + szHead );
 			string szValue= Regkey1.GetValue(szKey).ToString();
+			Regkey1.Close();
 			return szValue; 
 		}
 
@@ -114,6 +117,7 @@ namespace EvriDor.Upgrade
 			RegistryKey Regkey = Registry.LocalMachine;
 			RegistryKey Regkey1 = Regkey.OpenSubKey(szRegisteryKey + szHead);
 			string[] szValue= Regkey1.GetSubKeyNames();
+			Regkey1.Close();
 			return szValue;
 		}
 
@@ -239,6 +243,10 @@ namespace EvriDor.Upgrade
 			string szFieldN="";
 			this.Open();
 			SqlCommand cmd = new SqlCommand(tableName,m_con);
+			if(m_bisTransDependent)
+			{
+				cmd.Transaction = m_trans;
+			}
 			cmd.CommandType = CommandType.Text;
 			if(fieldsName!=null)
 			{
@@ -264,6 +272,10 @@ namespace EvriDor.Upgrade
 			string szFieldN="";
 			this.Open();
 			SqlCommand cmd = new SqlCommand(tableName,m_con);
+			if(m_bisTransDependent)
+			{
+				cmd.Transaction = m_trans;
+			}
 			cmd.CommandType = CommandType.Text;
 			if(fieldsName!=null)
 			{
@@ -287,6 +299,10 @@ namespace EvriDor.Upgrade
         {
             Open();
             SqlDataAdapter da = new SqlDataAdapter(Query, m_con);
+            if (m_bisTransDependent)
+            {
+                da.SelectCommand.Transaction = m_trans;
+            }
             return da;
           
         }
@@ -319,9 +335,10 @@ namespace EvriDor.Upgrade
 			this.Open();
 			SqlDataReader re=null;
 			SqlCommand command =this.CreateCommand(szQuery);
-			// CloseConnection closes m_con when the reader is closed. The caller must close the
-			// reader, and the next Open reopens the same connection object.
-			re = command.ExecuteReader(CommandBehavior.CloseConnection);
+			// Outside a transaction CloseConnection closes m_con when the reader is closed. The
+			// caller must close the reader, and the next Open reopens the same connection object.
+			// In a transaction the connection stays open for the commands that follow.
+			re = command.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 			return re;
 		}
 
@@ -329,14 +346,14 @@ namespace EvriDor.Upgrade
 		{
 			this.Open();
 			SqlCommand cmd =this.CreateCommand(tableName,fieldsName," 1=1 ");
-			return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			return cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 		}
 
 		public SqlDataReader GetTable(string tableName ,string[] fieldsName,string Clause)
 		{
 			this.Open();
 			SqlCommand cmd =this.CreateCommand(tableName,fieldsName,Clause);
-			return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			return cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 		}
 
 		public override DataSet GetDataSet(string strSql)
@@ -392,10 +409,9 @@ namespace EvriDor.Upgrade
 		}
 		
 		/// <summary>
-		/// All exceptions are swallowed, so a failed open is not reported here and shows up later
-		/// as an error on the command. In transaction mode a connection is only opened while the
-		/// state is Begin. In Started, RolledBack or Commited state the existing m_con is used as
-		/// it is.
+		/// A failed open is thrown to the caller with its own cause. In transaction mode a
+		/// connection is only opened while the state is Begin. In Started state the existing m_con
+		/// is used as it is.
 		/// </summary>
 		private void Open()
 		{
@@ -435,6 +451,7 @@ namespace EvriDor.Upgrade
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 		}
 		
@@ -554,9 +571,9 @@ namespace EvriDor.Upgrade
 			CHCXMLEngine xmlObj = new CHCXMLEngine();
 			DataSet ds = GetDataSetProc(ProName,prams,out outParams);
 			XmlNode parentNode = xmlObj.AddNode(PacketName,"");
-			// This looks up "@TotalRecords" in the output parameters. If that value is null, the
-			// row count of the first table is used as recordcount instead.
-			xmlObj.AddNode("recordcount",(outParams["@TotalRecords"].Value == null ?ds.Tables[0].Rows.Count.ToString() : outParams["@TotalRecords"].Value.ToString()), ref parentNode);
+			// This looks up "@TotalRecords" in the output parameters. If that value is null or was
+			// left unset (DBNull), the row count of the first table is used as recordcount instead.
+			xmlObj.AddNode("recordcount",(Convert.ToString(outParams["@TotalRecords"].Value) == "" ?ds.Tables[0].Rows.Count.ToString() : outParams["@TotalRecords"].Value.ToString()), ref parentNode);
 			foreach(DataRow dr1 in ds.Tables[0].Rows)
 			{
 				XmlNode childNode=xmlObj.AddNode(PacketName + "-recordrow","", ref parentNode);
@@ -590,9 +607,8 @@ namespace EvriDor.Upgrade
 			CHCXMLEngine xmlObj = new CHCXMLEngine();
 			XmlNode parentNode = xmlObj.AddNode(PacketName,"");
 			xmlObj.AddNode("recordcount",ds.Tables[0].Rows.Count.ToString(), ref parentNode);
-			// Reads Tables[1] unconditionally, so this throws when the DataSet holds fewer than
-			// two tables, even though a check follows below.
-			xmlObj.AddNode("detail-recordcount",ds.Tables[1].Rows.Count.ToString(), ref parentNode);
+			// A DataSet with only the master table has no detail rows, counted as 0.
+			xmlObj.AddNode("detail-recordcount",ds.Tables.Count >1 ? ds.Tables[1].Rows.Count.ToString() : "0", ref parentNode);
 			foreach(DataRow dr1 in ds.Tables[0].Rows)
 			{
 				XmlNode childNode=xmlObj.AddNode(PacketName + "-recordrow","", ref parentNode);
@@ -650,7 +666,7 @@ namespace EvriDor.Upgrade
 			this.Open();
 			SqlParameter[] p = null;
 			SqlCommand cmd =this.CreateCommand(procName,p);
-			dataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			dataReader = cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 		}
 
 		public override int RunProc(string procName,SqlParameter[] prams,out CHCCollections outParams)
@@ -691,21 +707,21 @@ namespace EvriDor.Upgrade
 		{
 			this.Open();
 			SqlCommand cmd =this.CreateCommand(procName,prams);
-			dataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			dataReader = cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 		}
 		public override void RunProc(string procName, SqlParameter[] prams, out SqlDataReader dataReader, out CHCCollections outParams)
 		{
 			this.Open();
 			SqlCommand cmd =this.CreateCommand(procName,prams);
 			// The reader is still open here. SqlClient fills output parameter values only after
-			// the reader is closed, so the values copied into outParams are not yet final.
-			dataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			// the reader is closed, so outParams reads each value from its parameter when asked.
+			dataReader = cmd.ExecuteReader(m_bisTransDependent ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 			outParams = new CHCCollections();
 			foreach(SqlParameter param in cmd.Parameters)
 			{
 				if(param.Direction != ParameterDirection.Input)
 				{
-					CHCParameters oCHCParameters = new CHCParameters(param.ParameterName,param.Value);
+					CHCParameters oCHCParameters = new CHCParameters(param);
 					outParams.Add(oCHCParameters);
 				}
 			}
