@@ -101,6 +101,8 @@ namespace Backend.Tests
                 }
                 Assert.Contains("Successfully sent to carl@example.com", sender.m_szErrorReason);
                 attempts = System.Text.RegularExpressions.Regex.Matches(sender.m_szErrorReason, "sent to|sending to").Count;
+                // In-memory attachments go out on the first attempt, so no address is tried twice.
+                Assert.Equal(4, attempts);
             }
             XmlDocument log = new XmlDocument();
             log.Load(LogFile());

@@ -664,6 +664,8 @@ namespace EvriDor
             // before the fallback, gets its own log entry.
             DoLogging(bRet);
             m_szSMTPServer = szRelay;
+            // Releases the attachments, so their files are not held open.
+            objMessage.Dispose();
             return (bRet);
         }
         //************************************************************************
@@ -715,17 +717,19 @@ namespace EvriDor
             objMessage.Body = m_szBody;
             objMessage.BodyEncoding = System.Text.Encoding.UTF8; // Global language support
             // Add the attachments
+            // System.Web.Mail attaches files only, so each in-memory attachment is written under its
+            // own name into a folder of this message's, which is removed once the message is sent.
+            string szAttachmentFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             foreach(CHCParameters writerAttachment in m_MailAttachments) {
                 string attachmentName = ((CHCParameters) writerAttachment).Name;
                 byte[] attachmentData = (byte[]) (((CHCParameters) writerAttachment).Value);
                 if(attachmentData != null && attachmentData.Length > 0) {
                     //If attachment data is not null and Length is greater than Zero
                     //than it will be added as MailAttachment in message
-                    MemoryStream memoryAttachment = new MemoryStream(attachmentData);
-                    System.Net.Mail.Attachment mailAttachment = new System.Net.Mail.Attachment(memoryAttachment, attachmentName);
-                    mailAttachment.ContentDisposition.Inline = true;
-                    mailAttachment.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
-                    objMessage.Attachments.Add(mailAttachment);
+                    string szAttachmentFile = Path.Combine(szAttachmentFolder, objMessage.Attachments.Count.ToString(), Path.GetFileName(attachmentName));
+                    Directory.CreateDirectory(Path.GetDirectoryName(szAttachmentFile));
+                    File.WriteAllBytes(szAttachmentFile, attachmentData);
+                    objMessage.Attachments.Add(new System.Web.Mail.MailAttachment(szAttachmentFile, System.Web.Mail.MailEncoding.Base64));
                 }
             }
             foreach(object fileattachment in m_AttachmentFiles) {
@@ -788,6 +792,12 @@ namespace EvriDor
                     objMessage.Fields["http://schemas.microsoft.com/cdo/configuration/smtpauthenticate"] = 1;
                     objMessage.Fields["http://schemas.microsoft.com/cdo/configuration/sendusername"] = _authUser;  
                     objMessage.Fields["http://schemas.microsoft.com/cdo/configuration/sendpassword"] = _authPassword; 
+                    // With SSL set the message goes over SSL, as SendSingleMailEx sends it, so the
+                    // login is not sent in the clear.
+                    if (_enableSsl == true)
+                    {
+                        objMessage.Fields["http://schemas.microsoft.com/cdo/configuration/smtpusessl"] = true;
+                    }
 
                     if (_port > 0)
                     {
@@ -819,6 +829,10 @@ namespace EvriDor
                 //******************************************************************
                 // Added for logging purpose
                 //******************************************************************
+            }
+            if (Directory.Exists(szAttachmentFolder))
+            {
+                Directory.Delete(szAttachmentFolder, true);
             }
             DoLogging(bRet);
             m_szSMTPServer = szRelay;
@@ -961,6 +975,11 @@ namespace EvriDor
             {
                 return ("");
             }
+            finally
+            {
+                // Closing again after the close above does nothing.
+                sRemote.Close();
+            }
             return(szRet);
         }
         //************************************************************************
@@ -1079,8 +1098,9 @@ namespace EvriDor
             b[1] = (byte) (ID); // Last half of 16 bit ID
 
             // Buil header
-            b[2] = (byte) 0; // gathers info about packet, read as 00000000
-            // All flag bits are zero: a standard query with the recursion-desired bit clear.
+            // A standard query with only the recursion-desired bit set, so a recursive resolver
+            // looks the domain up.
+            b[2] = (byte) 1; // gathers info about packet, read as 00000001
             b[3] = (byte) 0; // gathers info about packet, read as 00000000
 
             b[4] = (byte) 0; // Number of questions asked, read as 0000001
