@@ -33,7 +33,7 @@ namespace Backend.Tests
         public void HCRegOnAMissingKeyFailsEachCall()
         {
             HCReg reg = new HCReg();
-            Assert.True(reg.Initialize(@"SOFTWARE\EvriDor\NoSuchKey"));
+            Assert.False(reg.Initialize(@"SOFTWARE\EvriDor\NoSuchKey"));
             Assert.Equal("", reg.ReadFromSubKey("Any"));
             Assert.False(reg.WriteToSubKey("Any", "x"));
             Assert.False(reg.CreateSubKey("Child"));

@@ -218,10 +218,9 @@ namespace EvriDor
         /// </summary>
         public int GetHostId()
         {
+            CHCDBHandler dbHandler = new CHCDBHandler();
             try
             {
-                CHCDBHandler dbHandler = new CHCDBHandler();
-
                 SqlParameter[] sqlParams = new SqlParameter[] {};
                 CHCCollections htParams;
                 dbHandler.RunProc("amGetHostId", sqlParams, out htParams);
@@ -232,6 +231,11 @@ namespace EvriDor
             }
             catch (Exception)
             {
+                // Null when only the parse failed, after the handler was already disposed.
+                if (dbHandler != null)
+                {
+                    dbHandler.Dispose();
+                }
                 return 0;
             }
         }
@@ -420,8 +424,7 @@ namespace EvriDor
 
         /// <summary>
         /// Reads InstallPath from the General key under the panel registry path. An empty string is
-        /// returned if the key is missing or has no values, and a missing InstallPath value while
-        /// other values exist also ends as an empty string through the exception path.
+        /// returned if the key is missing or has no values, or if it lacks the InstallPath value.
         /// </summary>
         public static string GetHCInstallationPath()
         {
@@ -436,7 +439,7 @@ namespace EvriDor
 
                 if (isPresentKey.ValueCount != 0)
                 {
-                    retVal = isPresentKey.GetValue("InstallPath").ToString();
+                    retVal = isPresentKey.GetValue("InstallPath", "").ToString();
                 }
 
                 // close the key here
@@ -466,7 +469,7 @@ namespace EvriDor
 
                 if (isPresentKey.ValueCount != 0)
                 {
-                    retVal = Convert.ToInt32(isPresentKey.GetValue(szModuleName).ToString());
+                    retVal = Convert.ToInt32(isPresentKey.GetValue(szModuleName, 0).ToString());
                 }
 
                 // close the key here
@@ -642,6 +645,8 @@ namespace EvriDor
                             }
                         }
                     }
+                    objMOC.Dispose();
+                    searcher.Dispose();
 
                     if (!bRetVal)
                     {

@@ -188,14 +188,15 @@ namespace EvriDor
 			szData = string.Format("{0}", dwOSErrorCode);
 			XMLEngine.AddNode("os-error-number", szData, ErrorNode);
 
-			// A looked-up description is stored in the field, so it stays until SetOSError or
-			// InitializePacket replaces it.
+			// The description goes with this packet's error only: one set through SetOSError is used
+			// once, like its code, and one looked up here is not kept for the next packet.
 			if( string.IsNullOrEmpty(m_szOSErrorDescription) )
 			{
 				m_szOSErrorDescription = CEvvoFenFunctions.GetErrorDescription(dwOSErrorCode);
 			}
 
 			XMLEngine.AddNode("os-error-description", m_szOSErrorDescription, ErrorNode);
+			m_szOSErrorDescription = "";
 			XMLEngine.AddNode("os-version", CEvvoFenFunctions.GetOSVersion(), ErrorNode);
 			XMLEngine.AddNode("os-service-pack", CEvvoFenFunctions.GetOSServicePack(), ErrorNode);
 

@@ -35,6 +35,11 @@ namespace EvriDor
 				m_KeyLocalMachine = Registry.LocalMachine;
 				m_szRoot = szRoot;
 				m_Subkey = m_KeyLocalMachine.OpenSubKey(m_szRoot,true);
+				if(m_Subkey == null)
+				{
+					m_szError = "Registry key " + m_szRoot + " does not exist";
+					bStatus = false;
+				}
 			}
 			catch(Exception ex)
 			{
