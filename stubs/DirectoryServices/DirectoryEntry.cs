@@ -308,7 +308,9 @@ namespace System.DirectoryServices
 		{
 			string rdn = FirstRdn(dn);
 			int equals = rdn.IndexOf('=');
-			return new[] { rdn.Substring(0, equals).Trim(), Regex.Replace(rdn.Substring(equals + 1).Trim(), @"\\(.)", "$1") };
+			// A value escapes a character either as itself (\,) or as its hex code (\2C, as slapd
+			// writes it); the name is the value with both undone.
+			return new[] { rdn.Substring(0, equals).Trim(), Regex.Replace(rdn.Substring(equals + 1).Trim(), @"\\([0-9A-Fa-f]{2}|.)", m => m.Groups[1].Value.Length == 2 ? ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString() : m.Groups[1].Value) };
 		}
 	}
 
