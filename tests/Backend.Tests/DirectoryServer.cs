@@ -11,8 +11,8 @@ namespace Backend.Tests
 {
     /// <summary>
     /// A fresh directory for each test: slapd with the Active Directory stand-in's schema and
-    /// rootDSE (stubs/ldap) on a free loopback port, seeded with two mail domains (alpha.test,
-    /// beta.test), the org OU OU=Org1,OU=Hosting with its default group Org1_DL, and the Exchange
+    /// rootDSE (stubs/ldap) on a free loopback port, seeded with three mail domains (alpha.test,
+    /// beta.test, and gamma.test with a name holding a comma), the org OU OU=Org1,OU=Hosting with its default group Org1_DL, and the Exchange
     /// lists of Org1 and alpha.test. The AD_* settings point the stand-ins at it.
     /// </summary>
     public sealed class DirectoryServer : IDisposable
@@ -109,6 +109,7 @@ namespace Backend.Tests
                 + Mailbox("carl", "carl@beta.test", Users)
                 + Mailbox("erin", "erin@alpha.test", OrgOU)
                 + Entry("CN=dave," + Users, "objectClass: user", "cn: dave", "mail: dave@alpha.test")
+                + Entry("CN=Smith\\, John," + Users, "objectClass: user", "cn: Smith, John", "mail: john@gamma.test", "mailNickname: john", "homeMDB: " + Database)
                 + Entry("CN=Sales," + Users, "objectClass: group", "cn: Sales", "mail: sales@alpha.test", "mailNickname: Sales")
                 + Entry("CN=Ops," + Users, "objectClass: group", "cn: Ops", "mail: ops@beta.test", "mailNickname: Ops")
                 + Entry(Lists, "objectClass: container", "cn: Address Lists Container")

@@ -58,6 +58,9 @@ namespace Backend.Tests
             Assert.True(m_Directory.Exists("CN=carl," + DirectoryServer.Users));
             Assert.True(m_Directory.Exists("CN=dave," + DirectoryServer.Users));
             Assert.Equal("Retrieved= 4 users", exchange.ErrorReason);
+            // A name holding a comma is escaped in the target DN, so its user is moved too.
+            Assert.Equal(1, exchange.MoveUsersToOrgOU("gamma.test", DirectoryServer.OrgOU));
+            Assert.True(m_Directory.Exists("CN=Smith\\, John," + DirectoryServer.OrgOU));
 
             Assert.Equal(0, exchange.MoveUsersToOrgOU("alpha.test", "OU=Missing,OU=Hosting," + DirectoryServer.Base));
             Assert.Contains("doesn't exists in AD", exchange.ErrorReason);

@@ -452,6 +452,7 @@ namespace HCActiveDirectory
                     {
                         m_szError = "Custom Attribute doesn't exist for " + szUserName + "@" + szSiteName;
                     }
+                    DisposeDE(userEntry);
                 }
                 else
                 {
@@ -524,15 +525,15 @@ namespace HCActiveDirectory
                 }
                 if (localDC != string.Empty)
                 {
-                    szGroupPath = string.Format("LDAP://" + localDC + "/CN=" + szGroup + "," + szDomainOU);
+                    szGroupPath = "LDAP://" + localDC + "/CN=" + szGroup + "," + szDomainOU;
                 }
                 else
                 {
-                    szGroupPath = string.Format("LDAP://CN=" + szGroup + "," + szDomainOU);
+                    szGroupPath = "LDAP://CN=" + szGroup + "," + szDomainOU;
                 }
                 szMemberPath = string.Format("CN={0},OU={1},OU={2},{3}",
                     szMember, szMemberMailDomainName, szResellerName, szDomainDN);
-                if (DirectoryEntry.Exists("LDAP://" + localDC + "/" + szDomainOU))
+                if (DirectoryEntry.Exists(localDC != string.Empty ? "LDAP://" + localDC + "/" + szDomainOU : "LDAP://" + szDomainOU))
                 {
                     if (DirectoryEntry.Exists(szGroupPath))
                     {
@@ -564,6 +565,11 @@ namespace HCActiveDirectory
         //============================================
         public bool ModifydsHeuristics()
         {
+            // The two-argument constructor leaves the domain unread; GetADDomainDN reads it.
+            if (string.IsNullOrEmpty(szDomain))
+            {
+                GetADDomainDN();
+            }
             string szADPath = "CN=Directory Service,CN=Windows NT,CN=Services,CN=Configuration," + szDomain;
             DirectoryEntry userEntry = new DirectoryEntry("LDAP://" + szADPath);
 
@@ -573,7 +579,8 @@ namespace HCActiveDirectory
             {
                 if (userEntry.Properties["dsHeuristics"].Value != null)
                 {
-                    szvalue = userEntry.Properties["dsHeuristics"].Value.ToString();
+                    // A shorter value is padded with '0', the value of an unset position.
+                    szvalue = userEntry.Properties["dsHeuristics"].Value.ToString().PadRight(3, '0');
                     // Example: "0000002" becomes "0010002". A value already holding '1' there is
                     // committed unchanged.
                     if (szvalue[2] != '1')
@@ -613,7 +620,8 @@ namespace HCActiveDirectory
                     return false;
                 }
                 DirectoryEntry newEntry = new DirectoryEntry(szUserPath);
-                newEntry.Properties["msExchQueryBaseDN"].Add(szGALDn);
+                // The attribute holds one value, so an earlier scope is replaced.
+                newEntry.Properties["msExchQueryBaseDN"].Value = szGALDn;
                 newEntry.CommitChanges();
                 DisposeDE(newEntry);
                 bSuccess = true;
@@ -790,7 +798,7 @@ namespace HCActiveDirectory
                                     // The DN the object would get after the move. A taken name
                                     // would make MoveTo fail, so the clash is reported and the
                                     // object is left in place.
-                                    string szCanonicalUser = "CN=" + user.Properties["name"].Value.ToString() + "," + szOrgOU;
+                                    string szCanonicalUser = "CN=" + EscapeDNValue(user.Properties["name"].Value.ToString()) + "," + szOrgOU;
                                     if (DirectoryEntry.Exists("LDAP://" + szCanonicalUser))
                                     {
                                         Console.ForegroundColor = ConsoleColor.Red;
@@ -812,6 +820,7 @@ namespace HCActiveDirectory
                             }
                             DisposeDE(user);
                         }
+                        users.Dispose();
                     }
                     DisposeDE(entry);
                     mySearcher.Dispose();
@@ -828,6 +837,7 @@ namespace HCActiveDirectory
                 m_szError = ex.Message;
                 Console.WriteLine("\tException: " + m_szError);
             }
+            DisposeDE(destinationEntry);
             return bSuccess;
         }
         //=============================================
@@ -854,8 +864,9 @@ namespace HCActiveDirectory
                     //SECURITY AND DISTRIBUTION GROUP without selecting extra fields
                     mySearcher.Filter = "(& (objectClass=group)(mail=*@" + EscapeLdapFilterValue(szMailDomainName) + ")" +
                                         "(mailNickname=*))";
-                    // No PageSize is set, so the result is capped at the server's size limit for a
-                    // single query.
+                    // A non-zero PageSize turns on paged results, so more groups than the server's
+                    // per-query limit come back.
+                    mySearcher.PageSize = 1000;
                     SearchResultCollection groups = mySearcher.FindAll();
                     if (groups == null)
                     {
@@ -875,7 +886,7 @@ namespace HCActiveDirectory
                                 if (!szDN.ToLower().Contains("," + szOrgOU.ToLower()))
                                 {
                                     Console.WriteLine("\tDN= " + szDN);
-                                    string szCanonicalUser = "CN=" + dGroup.Properties["name"].Value.ToString() + "," + szOrgOU;
+                                    string szCanonicalUser = "CN=" + EscapeDNValue(dGroup.Properties["name"].Value.ToString()) + "," + szOrgOU;
                                     if (DirectoryEntry.Exists("LDAP://" + szCanonicalUser))
                                     {
                                         Console.ForegroundColor = ConsoleColor.Red;
@@ -896,6 +907,7 @@ namespace HCActiveDirectory
                             }
                             DisposeDE(dGroup);
                         }
+                        groups.Dispose();
                     }
                     DisposeDE(entry);
                     mySearcher.Dispose();
@@ -912,6 +924,7 @@ namespace HCActiveDirectory
                 m_szError = ex.Message;
                 Console.WriteLine("\tException: " + m_szError);
             }
+            DisposeDE(destinationEntry);
             return bSuccess;
         }
         //=============================================
@@ -954,6 +967,7 @@ namespace HCActiveDirectory
                             dGroup.CommitChanges();
                             DisposeDE(dGroup);
                         }
+                        users.Dispose();
                     }
                     DisposeDE(entry);
                     mySearcher.Dispose();
@@ -1037,6 +1051,7 @@ namespace HCActiveDirectory
                                 }
                                 DisposeDE(user);
                             }
+                            users.Dispose();
                             DisposeDE(destinationEntry);
                             bSuccess = true;
                         }
@@ -1236,7 +1251,7 @@ namespace HCActiveDirectory
         //Format path of the object
         public string FormatObjPath(string szObjDn)
         {
-            return string.Format("LDAP://" + m_szDC + szObjDn);
+            return "LDAP://" + m_szDC + szObjDn;
         }
         //=============================================
         //Escape special characters of a value used inside an LDAP search filter
@@ -1253,6 +1268,32 @@ namespace HCActiveDirectory
                           .Replace("(", "\\28")
                           .Replace(")", "\\29")
                           .Replace("\0", "\\00");
+        }
+
+        //=============================================
+        //Escape special characters of a value used as the name part of a distinguished name
+        private static string EscapeDNValue(string szValue)
+        {
+            if (string.IsNullOrEmpty(szValue))
+            {
+                return szValue;
+            }
+            // The backslash is replaced first, as in EscapeLdapFilterValue. Example: "Smith, John"
+            // becomes "Smith\, John".
+            szValue = szValue.Replace("\\", "\\\\")
+                             .Replace(",", "\\,")
+                             .Replace("+", "\\+")
+                             .Replace("\"", "\\\"")
+                             .Replace("<", "\\<")
+                             .Replace(">", "\\>")
+                             .Replace(";", "\\;")
+                             .Replace("=", "\\=");
+            // A leading '#' would read as a hex-encoded value, so it is escaped as well.
+            if (szValue.StartsWith("#"))
+            {
+                szValue = "\\" + szValue;
+            }
+            return szValue;
         }
 
         public enum objectClass
