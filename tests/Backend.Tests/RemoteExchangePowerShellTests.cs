@@ -33,6 +33,8 @@ namespace Backend.Tests
             object engine = Activator.CreateInstance(typeof(RemoteExchange).Assembly.GetType("SyreTra.HCRemotePowerShellEngine"), true);
             GC.SuppressFinalize(engine);
             engine.GetType().GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(engine, null);
+            // Nor does a Dispose before any runspace was created fail.
+            engine.GetType().GetMethod("Dispose", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).Invoke(engine, null);
 
             // A failed connect is not kept: the next call connects again and reports its own error.
             RemoteExchange noHost = new RemoteExchange("no-such-host.invalid", DirectoryServer.Admin, DirectoryServer.Password);

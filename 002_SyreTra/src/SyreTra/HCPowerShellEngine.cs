@@ -147,10 +147,12 @@ namespace SyreTra
                 if (myRunSpace != null)
                 {
                     myRunSpace.Close();
-                    // Clearing both fields makes the next invoke call run InitializeRunspace()
-                    // again with the current version and module settings.
+                    // Clearing these fields makes the next invoke call run InitializeRunspace()
+                    // again with the current version and module settings, and build a new
+                    // RunspaceInvoke over the new runspace.
                     rc = null;
                     myRunSpace = null;
+                    ri = null;
                 }
 
             }
@@ -203,7 +205,9 @@ namespace SyreTra
             {
                 invokePipeline.Commands.Add(command);
             }
-            return invokePipeline.Invoke();
+            Collection<PSObject> CmdOutput = invokePipeline.Invoke();
+            invokePipeline.Dispose();
+            return CmdOutput;
         }
 
         /// <summary>
@@ -223,7 +227,9 @@ namespace SyreTra
             Pipeline invokePipeline = myRunSpace.CreatePipeline();
             invokePipeline.Commands.Add(PSCommand);
 
-            return invokePipeline.Invoke();
+            Collection<PSObject> CmdOutput = invokePipeline.Invoke();
+            invokePipeline.Dispose();
+            return CmdOutput;
         }
 
         /// <summary>
@@ -273,6 +279,7 @@ namespace SyreTra
             invokePipeline.Commands.AddScript(szScript);
             Collection<PSObject> CmdOutput = invokePipeline.Invoke();
             Errors = invokePipeline.Error;
+            invokePipeline.Dispose();
             invokePipeline = null;
             return CmdOutput;
         }
@@ -283,14 +290,14 @@ namespace SyreTra
         /// </summary>
         private void InitializeRunspaceInvoke()
         {
-            // Creates the runspace on demand. If that fails, RunspaceInvoke is built over a null
-            // runspace.
-            if (myRunSpace == null)
+            // Creates the runspace on demand. If that fails, no RunspaceInvoke is built, and the
+            // callers return null with the reason in ErrorMsg.
+            if (myRunSpace == null && InitializeRunspace() == false)
             {
-                InitializeRunspace();
+                return;
             }
-            // The RunspaceInvoke is bound to whichever runspace exists at this moment and is not
-            // rebuilt when Dispose() later replaces the runspace.
+            // The RunspaceInvoke is bound to whichever runspace exists at this moment; Dispose()
+            // clears it with the runspace.
             ri = new RunspaceInvoke(myRunSpace);
         }
 
@@ -301,6 +308,10 @@ namespace SyreTra
             {
                 InitializeRunspaceInvoke();
             }
+            if (ri == null)
+            {
+                return null;
+            }
             return (ri.Invoke(PSCommand));
         }
 
@@ -309,6 +320,10 @@ namespace SyreTra
             if (ri == null)
             {
                 InitializeRunspaceInvoke();
+            }
+            if (ri == null)
+            {
+                return null;
             }
             return (ri.Invoke(PSCommand, input));
         }
@@ -326,6 +341,11 @@ namespace SyreTra
             if (ri == null)
             {
                 InitializeRunspaceInvoke();
+            }
+            if (ri == null)
+            {
+                errors = null;
+                return null;
             }
             // Non-terminating errors come back in errors, while terminating errors are thrown.
             return (ri.Invoke(PSCommand, input, out errors));

@@ -30,6 +30,11 @@ namespace SyreTra
                     // it inside its single-quoted literal.
                     m_szDCParam = " -DomainController '" + EscapeSingleQuoted(this.m_szDC) + "' ";
                 }
+                else
+                {
+                    // A cleared DC is dropped from the scripts, as the cmdlet helpers drop it.
+                    m_szDCParam = "";
+                }
             }
         }
 
@@ -176,8 +181,8 @@ namespace SyreTra
         /// <returns></returns>
         public Boolean InitializeRemotePowerShellEx(String szUser, String szPwd, String szHostName)
         {
-            // Creates and connects the engine once; a failed connect drops it, so the next call
-            // connects again. Later calls return true without checking whether the user or host
+            // Creates and connects the engine once; a failed connect releases and drops it, so the
+            // next call connects again. Later calls return true without checking whether the user or host
             // arguments differ from the stored ones.
             if (m_PowerShellEngine == null)
             {
@@ -194,6 +199,7 @@ namespace SyreTra
                     return true;
                 }
                 m_szError = m_PowerShellEngine.ErrorMsg;
+                m_PowerShellEngine.Dispose();
                 m_PowerShellEngine = null;
                 return false;
             }           
@@ -278,6 +284,7 @@ namespace SyreTra
                     {
                         m_szError += o.ToString();
                     }
+                    m_Logger.Close();
                     return false;
                 }
                 m_szError = "";
@@ -320,6 +327,7 @@ namespace SyreTra
 
                         // The out reader here is the pipeline's error stream, so a non-zero count
                         // means the command reported errors, not that it returned output.
+                        m_szError = "";
                         if (m_PowerShellEngine.PipelineInvoke(cmd, out output) == null)
                         {
                             m_szError = m_PowerShellEngine.ErrorMsg;
@@ -364,6 +372,7 @@ namespace SyreTra
                             cmd.Parameters.Add("Name", szAlias);
                         }
                         
+                        m_szError = "";
                         if (m_PowerShellEngine.PipelineInvoke(cmd, out output) == null)
                         {
                             m_szError = m_PowerShellEngine.ErrorMsg;
@@ -392,14 +401,18 @@ namespace SyreTra
                 else if (objectList == null)
                 {
                     m_szError = m_PowerShellEngine.ErrorMsg;
+                    m_Logger.Close();
                     return false;
                 }
             }
             else
             {
+                m_Logger.Close();
                 return false;
             }
 
+            // Closing again after the loop's close does nothing.
+            m_Logger.Close();
             return true;
         }
 
@@ -703,6 +716,11 @@ namespace SyreTra
             String szResult=string.Empty;
             
             m_szError = "";
+            // An engine another call left connected is released before this one replaces it.
+            if (m_PowerShellEngine != null)
+            {
+                m_PowerShellEngine.Dispose();
+            }
             m_PowerShellEngine = new HCRemotePowerShellEngine();
             if(InitializeRemotePowerShell(m_szUser, m_szPassword, m_szRpsHost))
             {
@@ -725,6 +743,12 @@ namespace SyreTra
                         break;
                     }
                 }
+                m_PowerShellEngine.Dispose();
+                m_PowerShellEngine = null;
+            }
+            else
+            {
+                // A failed connect is released too, so the next call connects again.
                 m_PowerShellEngine.Dispose();
                 m_PowerShellEngine = null;
             }

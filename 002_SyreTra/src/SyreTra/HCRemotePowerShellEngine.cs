@@ -64,6 +64,9 @@ namespace SyreTra
                 cmdEnableScripts.AddScript("Set-ExecutionPolicy Unrestricted -Scope Process");
                 m_PowerShell.Commands = cmdEnableScripts;
                 m_PowerShell.Invoke();
+                // A policy set by group policy makes this change write an error record although
+                // scripts can run; it is cleared so the session checks below count only their own.
+                m_PowerShell.Streams.Error.Clear();
 
 
                 PSCommand cmdEstablishNewPSSession = new PSCommand();
@@ -173,13 +176,18 @@ namespace SyreTra
             // Only managed resources are freed, so a call with false does nothing.
             if (disposing)
             {
-                // Free other state (managed objects).
-                myRunSpace.Close();
-                myRunSpace.Dispose();
-                myRunSpace = null;
+                // Free other state (managed objects). Either may be gone already: after an earlier
+                // Dispose, or before InitializeRemoteRunspace created them.
+                if (myRunSpace != null)
+                {
+                    myRunSpace.Close();
+                    myRunSpace.Dispose();
+                    myRunSpace = null;
+                }
                 if (m_PowerShell != null)
                 {
                     m_PowerShell.Dispose();
+                    m_PowerShell = null;
                 }
             }
         }
