@@ -148,7 +148,7 @@ namespace EvvoFenFunctions
                 // If the key is missing, ValueCount throws on null and the path comes back empty.
                 if (SetupKey.ValueCount != 0)
                 {
-                    szExchPath = SetupKey.GetValue("MsiInstallPath").ToString();
+                    szExchPath = Convert.ToString(SetupKey.GetValue("MsiInstallPath"));
                 }
                 SetupKey.Close();
                 RK.Close();
@@ -183,7 +183,7 @@ namespace EvvoFenFunctions
                 Microsoft.Win32.RegistryKey SetupKey = RK.OpenSubKey(szExchSetupPath);
                 if (SetupKey.ValueCount != 0)
                 {
-                    szExchPath = SetupKey.GetValue("MsiInstallPath").ToString();
+                    szExchPath = Convert.ToString(SetupKey.GetValue("MsiInstallPath"));
                 }
                 SetupKey.Close();
                 RK.Close();
@@ -211,14 +211,13 @@ namespace EvvoFenFunctions
                 Microsoft.Win32.RegistryKey Exch2007Key = RK.OpenSubKey(szExchSetupPath2007);
                 // The 2007 key only counts when it has subkeys. The 2010 key below only counts
                 // when it has values.
+                // With no 2007 key the 2010 check below runs, because the status is still empty.
                 if (Exch2007Key != null)
                 {
                  if (Exch2007Key.SubKeyCount != 0)
                         szExchVersionStatus = "2007";
+                 Exch2007Key.Close();
                 }
-                // With no 2007 key this throws on null, and the catch records it. The 2010 check
-                // still runs because the status is still empty.
-                Exch2007Key.Close();
                 RK.Close();
             }
             catch (Exception e)
@@ -236,8 +235,8 @@ namespace EvvoFenFunctions
                     {
                         if (Exch2010Key.ValueCount != 0)
                             szExchVersionStatus = "2010";
+                        Exch2010Key.Close();
                     }
-                    Exch2010Key.Close();
                     RK.Close();
                 }
             }
@@ -320,8 +319,8 @@ namespace EvvoFenFunctions
             try
             {
 
-                // The last two characters are the unit, e.g. "5GB" gives 5 * 1048576 = 5242880 KB.
-                // Other units, "KB" included, multiply by 1.
+                // The last two characters are the unit, e.g. "5GB" gives 5 * 1048576 = 5242880 KB,
+                // as ConvertToMB reads MB, GB and TB. Other units, "KB" included, multiply by 1.
                 string szUnit = szValueInAnyUnit.Substring(szValueInAnyUnit.Length - 2, 2);
                 Int64 nValue = Convert.ToInt64(szValueInAnyUnit.Substring(0, szValueInAnyUnit.Length - 2));
                 switch (szUnit)
@@ -334,6 +333,11 @@ namespace EvvoFenFunctions
                     case "GB":
                         {
                             nMultiple = 1048576;
+                        }
+                    break;
+                    case "TB":
+                        {
+                            nMultiple = 1073741824;
                         }
                     break;
                 }
@@ -586,10 +590,10 @@ namespace EvvoFenFunctions
                 if (HCRegKey != null)
                 {
                     // The value is only read when the key has values. A key with values but none
-                    // by this name makes ToString throw, and the result stays at the default of 1.
+                    // by this name reads as empty, and the result stays at the default of 1.
                     if (HCRegKey.ValueCount != 0)
                     {
-                        szVal = HCRegKey.GetValue("ExchQueryBaseDN").ToString();
+                        szVal = Convert.ToString(HCRegKey.GetValue("ExchQueryBaseDN"));
                     }
                     if (szVal != "")
                     {
@@ -627,7 +631,7 @@ namespace EvvoFenFunctions
                 {
                     if (HCRegKey.ValueCount != 0)
                     {
-                        szVal = HCRegKey.GetValue("BuildNo").ToString();
+                        szVal = Convert.ToString(HCRegKey.GetValue("BuildNo"));
 
                     }
                     // Decided only by the first character, so "90" or "9x" also counts.
