@@ -726,7 +726,10 @@ namespace EvriDor
                 if(attachmentData != null && attachmentData.Length > 0) {
                     //If attachment data is not null and Length is greater than Zero
                     //than it will be added as MailAttachment in message
-                    string szAttachmentFile = Path.Combine(szAttachmentFolder, objMessage.Attachments.Count.ToString(), Path.GetFileName(attachmentName));
+                    // The file takes the attachment's name, each character that a file name cannot
+                    // hold replaced by '_'.
+                    string szFileName = string.Join("_", attachmentName.Split(Path.GetInvalidFileNameChars()));
+                    string szAttachmentFile = Path.Combine(szAttachmentFolder, objMessage.Attachments.Count.ToString(), szFileName.Length > 0 ? szFileName : "attachment");
                     Directory.CreateDirectory(Path.GetDirectoryName(szAttachmentFile));
                     File.WriteAllBytes(szAttachmentFile, attachmentData);
                     objMessage.Attachments.Add(new System.Web.Mail.MailAttachment(szAttachmentFile, System.Web.Mail.MailEncoding.Base64));
