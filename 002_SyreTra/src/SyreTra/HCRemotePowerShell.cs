@@ -182,8 +182,8 @@ namespace SyreTra
         public Boolean InitializeRemotePowerShellEx(String szUser, String szPwd, String szHostName)
         {
             // Creates and connects the engine once; a failed connect releases and drops it, so the
-            // next call connects again. Later calls return true without checking whether the user or host
-            // arguments differ from the stored ones.
+            // next call connects again. Later calls return true without checking whether the user
+            // or host arguments differ from the stored ones.
             if (m_PowerShellEngine == null)
             {
                 m_szUser = szUser;
