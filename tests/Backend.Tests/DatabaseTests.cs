@@ -19,6 +19,7 @@ namespace Backend.Tests
             Database.Run("CREATE TABLE IF NOT EXISTS tblNotes (NoteID INT IDENTITY(1,1) PRIMARY KEY, Title NVARCHAR(100), Body NTEXT, UserName NVARCHAR(50))");
             Database.Run("DELETE FROM tblNotes");
             Database.Run("INSERT INTO tblNotes (Title, Body, UserName) VALUES (N'first', '<note>one</note>', 'ann'), ('second', '<note>two</note>', 'bob_4_DELETED')");
+            Database.Run("CREATE PROCEDURE tsTitles @TotalRecords INT OUTPUT AS BEGIN SELECT Title FROM tblNotes ORDER BY NoteID; SET @TotalRecords = 42; END");
         }
 
         private static XmlDocument Xml(string szXml)
@@ -169,7 +170,6 @@ namespace Backend.Tests
             CHCCollections outParams;
             Database.Run("CREATE PROCEDURE tsCount AS BEGIN RETURN (SELECT COUNT(*) FROM tblNotes); END");
             Assert.Equal(2, sql.RunProc("tsCount", new SqlParameter[0], out outParams));
-            Database.Run("CREATE PROCEDURE tsTitles @TotalRecords INT OUTPUT AS BEGIN SELECT Title FROM tblNotes ORDER BY NoteID; SET @TotalRecords = 42; END");
             Database.Run("CREATE PROCEDURE tsUncounted @TotalRecords INT OUTPUT AS BEGIN SELECT Title FROM tblNotes; END");
             SqlDataReader reader;
             sql.RunProc("tsTitles", new[] { sql.MakeOutParam("@TotalRecords", SqlDbType.Int, 0) }, out reader, out outParams);
@@ -219,7 +219,6 @@ namespace Backend.Tests
             committed.CommitTransaction();
             Assert.Equal("4", handler.ExecuteScalar("SELECT COUNT(*) FROM tblNotes"));
 
-            Database.Run("CREATE PROCEDURE tsTitles @TotalRecords INT OUTPUT AS BEGIN SELECT Title FROM tblNotes ORDER BY NoteID; SET @TotalRecords = 42; END");
             CHCCollections outParams;
             SqlDataReader titles;
             handler.RunProc("tsTitles", new[] { handler.MakeOutParam("@TotalRecords", SqlDbType.Int, 0) }, out titles, out outParams);

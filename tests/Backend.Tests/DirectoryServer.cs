@@ -12,8 +12,8 @@ namespace Backend.Tests
     /// <summary>
     /// A fresh directory for each test: slapd with the Active Directory stand-in's schema and
     /// rootDSE (stubs/ldap) on a free loopback port, seeded with three mail domains (alpha.test,
-    /// beta.test, and gamma.test with a name holding a comma), the org OU OU=Org1,OU=Hosting with its default group Org1_DL, and the Exchange
-    /// lists of Org1 and alpha.test. The AD_* settings point the stand-ins at it.
+    /// beta.test, and gamma.test with a name holding a comma), the org OU OU=Org1,OU=Hosting
+    /// with its default group Org1_DL, and the Exchange lists of Org1 and alpha.test. The AD_* settings point the stand-ins at it.
     /// </summary>
     public sealed class DirectoryServer : IDisposable
     {
