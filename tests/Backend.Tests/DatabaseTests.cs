@@ -240,7 +240,7 @@ namespace Backend.Tests
 
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(oldRoot + "General"))
                 key.SetValue("ConnString", "DSN=panel;uid=x");
-            Assert.Equal("", old.getConnectionString());
+            Assert.Throws<ArgumentOutOfRangeException>(() => old.getConnectionString());
 
             // No Jet engine can be had here: the OLE DB handler's own part is its connection string.
             EvriDor.Upgrade.CHCOLEDBHandler oledb = new EvriDor.Upgrade.CHCOLEDBHandler();

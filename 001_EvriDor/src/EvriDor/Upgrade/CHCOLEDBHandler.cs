@@ -57,7 +57,7 @@ namespace EvriDor.Upgrade
 			}
 			catch (Exception)
 			{
-				return "";
+				throw;
 			}
 		}
 

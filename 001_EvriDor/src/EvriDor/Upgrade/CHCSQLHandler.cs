@@ -130,7 +130,7 @@ namespace EvriDor.Upgrade
 				// The key text compared here includes the trailing backslash, so it must match
 				// exactly. In that case the stored ConnString is cut to start at "Server=",
 				// dropping any text before it. If "Server=" is absent, IndexOf returns -1,
-				// Substring throws, and the catch returns an empty string.
+				// Substring throws, and the error reaches the caller, as a missing key or value does.
 				if(this.szRegisteryKey == @"SOFTWARE\Advanced Communications\Nt Web EvriDor\")
 				{
 					szConString = ReadKey("General","ConnString");
@@ -152,7 +152,7 @@ namespace EvriDor.Upgrade
 			}
 			catch (Exception)
 			{
-				return "";
+				throw;
 			}
 		}
 		
