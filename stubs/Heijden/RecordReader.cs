@@ -1,4 +1,4 @@
-// Stand-in for the outside Heijden DNS resolver (only part of it ships in 001_EvriDor/src/Heijden):
+// Stand-in for the outside Heijden DNS resolver (only part of it ships in EvriDor/src/Heijden):
 // the record reader and resource record that those files build on. Own code.
 using System;
 using System.Text;

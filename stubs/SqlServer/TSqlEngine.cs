@@ -1,4 +1,4 @@
-// Stand-in for SQL Server's query engine: runs the small T-SQL subset of 001_EvriDor/db/schema.sql
+// Stand-in for SQL Server's query engine: runs the small T-SQL subset of EvriDor/db/schema.sql
 // and of EvriDor's queries on SQLite (Mono.Data.Sqlite). Batches split at GO; CREATE TABLE with
 // IDENTITY; CREATE PROCEDURE ... AS with SELECT, INSERT, UPDATE, DELETE, DECLARE, SET @x = ...,
 // RETURN and SCOPE_IDENTITY(). Nothing more of T-SQL is understood. Own code.
