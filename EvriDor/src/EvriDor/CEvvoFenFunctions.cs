@@ -559,7 +559,6 @@ namespace EvriDor
             string retVal = string.Empty;
             try
             {
-                string strServicePack = Environment.OSVersion.ToString();
                 OperatingSystem os = Environment.OSVersion;
                 retVal = os.ServicePack;
             }

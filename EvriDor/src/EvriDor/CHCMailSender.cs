@@ -242,7 +242,7 @@ namespace EvriDor
             _enableSsl = false;
             // Initialize all values to blank
             m_szErrorReason = "";
-            m_sMailType = ((short)0);
+            m_sMailType = 0;
             m_szMailType = "";
             m_szSMTPServer = "";
             _deliveryMethod = "";
@@ -267,7 +267,7 @@ namespace EvriDor
             // key, and the following GetValue call would then throw.
             objSKey = objRKey.OpenSubKey("SOFTWARE\\EvriDor\\Logging");
             // Defaults not to store the message logs 
-            m_bEnableLogging = Convert.ToBoolean(objSKey.GetValue("HCMailDelivery", ((int)0)));
+            m_bEnableLogging = Convert.ToBoolean(objSKey.GetValue("HCMailDelivery", 0));
             objSKey.Close();
             objSKey = objRKey.OpenSubKey("SOFTWARE\\EvriDor\\General");
             m_szLogFilePath = System.Convert.ToString(objSKey.GetValue("InstallPath", ""));
@@ -721,8 +721,8 @@ namespace EvriDor
             // own name into a folder of this message's, which is removed once the message is sent.
             string szAttachmentFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             foreach(CHCParameters writerAttachment in m_MailAttachments) {
-                string attachmentName = ((CHCParameters) writerAttachment).Name;
-                byte[] attachmentData = (byte[]) (((CHCParameters) writerAttachment).Value);
+                string attachmentName = writerAttachment.Name;
+                byte[] attachmentData = (byte[]) writerAttachment.Value;
                 if(attachmentData != null && attachmentData.Length > 0) {
                     //If attachment data is not null and Length is greater than Zero
                     //than it will be added as MailAttachment in message
@@ -1103,21 +1103,21 @@ namespace EvriDor
             // Buil header
             // A standard query with only the recursion-desired bit set, so a recursive resolver
             // looks the domain up.
-            b[2] = (byte) 1; // gathers info about packet, read as 00000001
-            b[3] = (byte) 0; // gathers info about packet, read as 00000000
+            b[2] = 1; // gathers info about packet, read as 00000001
+            b[3] = 0; // gathers info about packet, read as 00000000
 
-            b[4] = (byte) 0; // Number of questions asked, read as 0000001
+            b[4] = 0; // Number of questions asked, read as 0000001
             // Question count is 1; the answer, authority and additional counts that follow are 0.
-            b[5] = (byte) 1; // Number of questions asked, read as 0000001
+            b[5] = 1; // Number of questions asked, read as 0000001
 
-            b[6] = (byte) 0; // Number of answers to the query: 0
-            b[7] = (byte) 0; // Number of answers to the query: 0
+            b[6] = 0; // Number of answers to the query: 0
+            b[7] = 0; // Number of answers to the query: 0
 
-            b[8] = (byte) 0; // Number of nameserver resource records: 0
-            b[9] = (byte) 0; // Number of nameserver resource records : 0
+            b[8] = 0; // Number of nameserver resource records: 0
+            b[9] = 0; // Number of nameserver resource records : 0
 
-            b[10] = (byte) 0; // Recourse records: 0
-            b[11] = (byte) 0; // Recourse records: 0
+            b[10] = 0; // Recourse records: 0
+            b[11] = 0; // Recourse records: 0
 
             // Encode the domain name
             var qparts = qname.Split('.');
@@ -1134,11 +1134,11 @@ namespace EvriDor
             }
             // The zero byte ends the name; the next two bytes hold the 16-bit type, high byte
             // zero.
-            b[c++] = (byte) 0;
-            b[c++] = (byte) 0;
+            b[c++] = 0;
+            b[c++] = 0;
             b[c++] = (byte) qtype;
 
-            b[c++] = (byte) 0;
+            b[c++] = 0;
             // Class is written as 0 then qclass; 1 is the Internet class. For "example.com" with
             // MX the question ends at offset 29.
             b[c++] = (byte) qclass;

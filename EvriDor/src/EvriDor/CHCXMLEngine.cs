@@ -216,7 +216,7 @@ namespace EvriDor
             string szLogging = ReadKey("Logging", "HCXMLEngine");
             if (szLogging == "1")
             {
-                WriteXMLFile(szFileName, xXML.OuterXml); ;
+                WriteXMLFile(szFileName, xXML.OuterXml);
             }
 			System.Xml.XmlDocument xDocument = new System.Xml.XmlDocument();
             xDocument.LoadXml(xXML.OuterXml);
@@ -242,8 +242,6 @@ namespace EvriDor
             // select the xsl:include ELEMENT 
             //****************************************************************************
             XmlNode stylesheetNode = xsltDoc.DocumentElement;
-            string sno = stylesheetNode.InnerXml;
-            
 
             XmlElement  includeElem = (XmlElement)stylesheetNode.SelectSingleNode("/xsl:stylesheet/xsl:include[@href='INCLUDEPATH1']", nsmgr);
             //****************************************************************************
@@ -269,7 +267,7 @@ namespace EvriDor
             string szLogging = ReadKey("Logging", "HCXMLEngine");
             if (szLogging == "1")
             {
-                WriteXMLFile(szFileName, xXML.OuterXml); ;
+                WriteXMLFile(szFileName, xXML.OuterXml);
             }
             System.Xml.XmlDocument xDocument = new System.Xml.XmlDocument();
             xDocument.LoadXml(xXML.OuterXml);
@@ -302,7 +300,7 @@ namespace EvriDor
             string szLogging = ReadKey("Logging", "HCXMLEngine");
             if (szLogging == "1")
             {
-                WriteXMLFile(szFileName, xXML.OuterXml); ;
+                WriteXMLFile(szFileName, xXML.OuterXml);
             }
             System.Xml.XmlDocument xDocument = new System.Xml.XmlDocument();
             xDocument.LoadXml(xXML.OuterXml);
@@ -328,7 +326,6 @@ namespace EvriDor
             // select the xsl:include ELEMENT 
             //****************************************************************************
             XmlNode stylesheetNode = xsltDoc.DocumentElement;
-            string sno = stylesheetNode.InnerXml;
 
             XmlElement  includeElem = (XmlElement)stylesheetNode.SelectSingleNode("/xsl:stylesheet/xsl:include[@href='INCLUDEPATH1']", nsmgr);
             //****************************************************************************

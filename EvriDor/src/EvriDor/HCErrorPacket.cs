@@ -130,14 +130,11 @@ namespace EvriDor
 		public string GetErrorPacket()
 		{
 			CHCXMLEngine XMLEngine = new CHCXMLEngine();
-			string szString;
 			string szData;
 			string szCurrentTime;
 			int i = 0;
 			int dwOSErrorCode = 0;
         
-			szString = string.Format("%s\\%s",HC_REGPATH, HC_REG_GENERAL);
-			
 			szData = CEvvoFenFunctions.GetFormattedCurrentDate();
 			szCurrentTime = CEvvoFenFunctions.GetFormattedCurrentTime();
 			szCurrentTime += ". GMT";
