@@ -90,10 +90,9 @@ namespace EvriDor
 				return(bReturn);
 
 			try {
-				XmlNode ArgumenNode = null;
-				ArgumenNode = m_XMLEngine.AddNode("argument", "", LoggingDetails.XCurrentMethodArgumentList);
-				ArgumenNode.Attributes.Append(m_XMLEngine.XmlAttribute("name", szArgumentName));
-				ArgumenNode.Attributes.Append(m_XMLEngine.XmlAttribute("value", szArgumentValue));
+				XmlNode ArgumentNode = m_XMLEngine.AddNode("argument", "", LoggingDetails.XCurrentMethodArgumentList);
+				ArgumentNode.Attributes.Append(m_XMLEngine.XmlAttribute("name", szArgumentName));
+				ArgumentNode.Attributes.Append(m_XMLEngine.XmlAttribute("value", szArgumentValue));
 			}
 			catch (Exception)
 			{
@@ -187,9 +186,9 @@ namespace EvriDor
 				return(bReturn);
 			
 			try {
-				XmlNode ArgumenNode = m_XMLEngine.AddNode("argument", "", LoggingDetails.XCurrentSubMethodArgumentList);
-				ArgumenNode.Attributes.Append(m_XMLEngine.XmlAttribute("name", szArgumentName));
-				ArgumenNode.Attributes.Append(m_XMLEngine.XmlAttribute("value", szArgumentValue));
+				XmlNode ArgumentNode = m_XMLEngine.AddNode("argument", "", LoggingDetails.XCurrentSubMethodArgumentList);
+				ArgumentNode.Attributes.Append(m_XMLEngine.XmlAttribute("name", szArgumentName));
+				ArgumentNode.Attributes.Append(m_XMLEngine.XmlAttribute("value", szArgumentValue));
 			}
 			catch (Exception)
 			{
@@ -239,9 +238,9 @@ namespace EvriDor
 				if(File.Exists(szFilePath) == false)
 				{
 					FileInfo finfo = new FileInfo(LoggingDetails.szLogFilePath);
-					StreamWriter SRead = finfo.CreateText();
-					SRead.Write("<" + LoggingDetails.szModuleName + "-logging/>");
-					SRead.Close();
+					StreamWriter SWriter = finfo.CreateText();
+					SWriter.Write("<" + LoggingDetails.szModuleName + "-logging/>");
+					SWriter.Close();
 					finfo = null;
 				}
 				

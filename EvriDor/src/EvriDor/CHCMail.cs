@@ -119,11 +119,11 @@ namespace EvriDor
             // get the mail type id from the database
             try
             {
-                string szNoMailType = "English";
+                string szLangName = "English";
 
                 SqlParameter[] sqlParams =
 							{
-								dbHandler.MakeInParam("@LangName",SqlDbType.NVarChar,szNoMailType.Length,szNoMailType),
+								dbHandler.MakeInParam("@LangName",SqlDbType.NVarChar,szLangName.Length,szLangName),
 								dbHandler.MakeInParam("@MailName", SqlDbType.NVarChar,m_szMailType.Length,m_szMailType),
 								dbHandler.MakeInParam("@UserId",SqlDbType.Int,0,0)
 							};
