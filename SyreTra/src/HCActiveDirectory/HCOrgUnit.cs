@@ -159,8 +159,7 @@ namespace HCActiveDirectory
                     m_szError = "OrganizationalUnit: " + szLdapNewOUDomainPath + " already exits";
                     return false;
                 }
-                DirectoryEntry root = null;
-                root = new DirectoryEntry("LDAP://" + m_szDC + szRootDomainDN);
+                DirectoryEntry root = new DirectoryEntry("LDAP://" + m_szDC + szRootDomainDN);
                 // The new OU is not written to the directory until CommitChanges.
                 DirectoryEntry top = root.Children.Add("OU=" + OUName, "organizationalUnit");
                 top.CommitChanges();
@@ -200,8 +199,7 @@ namespace HCActiveDirectory
                     m_szError = "OrganizationalUnit: " + szLdapNewOUDomainPath + " already exits";
                     return false;
                 }
-                DirectoryEntry parentOU = null;
-                parentOU = new DirectoryEntry("LDAP://" + m_szDC + "OU=" + parentOUName + "," + szRootDomainDN);
+                DirectoryEntry parentOU = new DirectoryEntry("LDAP://" + m_szDC + "OU=" + parentOUName + "," + szRootDomainDN);
                 DirectoryEntry OUChild = parentOU.Children.Add("OU=" + OUName, "organizationalUnit");
                 OUChild.CommitChanges();
                 DisposeDE(parentOU);
@@ -679,7 +677,7 @@ namespace HCActiveDirectory
             }
             return szDomainDN;
         }
-        //4. SET UPNSUFFIX
+        //SET UPNSUFFIX
         //=============================================
         //=============================================
         public bool SetUPNSuffix(string szMailDomainName, string szOrgOU, string userName, string userPassword)
@@ -731,7 +729,7 @@ namespace HCActiveDirectory
             }
             return bSuccess;
         }
-        //7. MOVE EXCHANGE DIRECTORY USERS TO APPROPRIATE FOLDERS
+        //MOVE EXCHANGE DIRECTORY USERS TO APPROPRIATE FOLDERS
         //=============================================
         public bool MoveExchangeUsers(string szMailDomainName, string szOrgOU)
         {
@@ -841,7 +839,7 @@ namespace HCActiveDirectory
             return bSuccess;
         }
         //=============================================
-        //7. MOVE EXCHANGE DIRECTORY GROUPS TO APPROPRIATE FOLDERS
+        //MOVE EXCHANGE DIRECTORY GROUPS TO APPROPRIATE FOLDERS
         //=============================================
         public bool MoveExchangeGroups(string szMailDomainName, string szOrgOU)
         {
@@ -928,7 +926,7 @@ namespace HCActiveDirectory
             return bSuccess;
         }
         //=============================================
-        //8. SET DEFAULT GLOBAL ADDRESS LIST FOR THE USERS
+        //SET DEFAULT GLOBAL ADDRESS LIST FOR THE USERS
         //=============================================
         public bool SetDefaultGALForUsers(string szMailDomainName, string szOrgOU, string szGALDn)
         {
@@ -987,7 +985,7 @@ namespace HCActiveDirectory
             return bSuccess;
         }
         //=============================================
-        //9. ADD USERS TO DEFAULT DISTRIBUTION AND SECURITY GROUP
+        //ADD USERS TO DEFAULT DISTRIBUTION AND SECURITY GROUP
         //=============================================
         public bool AddUsersToDefaultSecGroup(string szMailDomainName, string szOrgName, string szOrgOU)
         {
@@ -1098,7 +1096,7 @@ namespace HCActiveDirectory
             return bSuccess;
         }
         //=============================================
-        //11. HOSTING CONSOLE ATTRIBUTES SET FOR CONNECTIVITY resellerID for USER
+        //HOSTING CONSOLE ATTRIBUTES SET FOR CONNECTIVITY resellerID for USER
         //=============================================
         public bool SetHCExchangeMailboxAttributes(string szUserDN, string szOrgName, string szPrimaryEmailID)
         {
@@ -1139,7 +1137,7 @@ namespace HCActiveDirectory
             return bSuccess;
         }
         //=============================================
-        //12. HOSTING CONSOLE ATTRIBUTES SET FOR CONNECTIVITY resellerID for GROUP
+        //HOSTING CONSOLE ATTRIBUTES SET FOR CONNECTIVITY resellerID for GROUP
         //=============================================
         public bool SetHCExchangeDGAttributes(string szListDN, string szOrgName, string szPrimaryEmailID)
         {

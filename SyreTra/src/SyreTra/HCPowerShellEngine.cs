@@ -39,14 +39,13 @@ namespace SyreTra
         // Properties
         private string m_szVersion;
 
-        //4.3
         private string m_szModule = "";
 
         /// <summary>
         /// Only the exact value "2010" selects the E2010 snap-in. Any other value, including null,
         /// selects the Admin snap-in.
         /// </summary>
-        public string ExchangeVerion
+        public string ExchangeVersion
         {
             get { return m_szVersion; }
             set { m_szVersion = value; }
@@ -82,7 +81,7 @@ namespace SyreTra
 
         /// <summary>
         /// Builds and opens the runspace, returning false only when the Exchange snap-in reports a
-        /// warning. The snap-in or module is chosen once, here, from ExchangeVerion and Module, so
+        /// warning. The snap-in or module is chosen once, here, from ExchangeVersion and Module, so
         /// changing either later has no effect until Dispose() clears the runspace.
         /// </summary>
         private Boolean InitializeRunspace()
@@ -119,7 +118,6 @@ namespace SyreTra
                 // so Exchange cmdlets resolve without an explicit import.
                 myRunSpace = RunspaceFactory.CreateRunspace(rc);
             }
-            // 4.3
             else if (Module.ToLower() == "lync")
             {
                 // Create the initial session state
@@ -260,7 +258,6 @@ namespace SyreTra
 
         /// <summary>
         /// invokes PS cmdlet script with collecting errors(if any) returned from invoking
-        /// 9.0.7.0 - 6185: Migration process updation
         /// </summary>
         /// <param name="szPSCommand">PS Cmdlet script that to executed</param>
         /// <param name="Errors">collecting errors(if any) returned from invoking</param>
@@ -274,9 +271,8 @@ namespace SyreTra
                 Errors = null;
                 return null;
             }
-            string szScript = szPSCommand;
             Pipeline invokePipeline = myRunSpace.CreatePipeline();
-            invokePipeline.Commands.AddScript(szScript);
+            invokePipeline.Commands.AddScript(szPSCommand);
             Collection<PSObject> CmdOutput = invokePipeline.Invoke();
             Errors = invokePipeline.Error;
             invokePipeline.Dispose();
@@ -352,7 +348,6 @@ namespace SyreTra
         }
 
         /// <summary>
-        /// 6185 - 9.0.7: Exchange migration updation:
         /// This sets up an AppDomain assembly resolver for loading and referencing the exchange support assemblies, Microsoft.Exchange.Data.dll,
         /// and Microsoft.Exchange.Management.Powershell.Support.dll in the GAC. Called from initializerunspace() to be loaded externally
         /// from the GAC, not the module path.
