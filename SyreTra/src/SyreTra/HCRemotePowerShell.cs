@@ -266,7 +266,7 @@ namespace SyreTra
                 szLogFile = szLogFilePath + @"\Logs\ImportAllMailboxes" + System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt";
             }
 
-            TextLogger m_Logger = new TextLogger(szLogFile, "Import-Exchange-Mailboxes", true);          
+            TextLogger textLogger = new TextLogger(szLogFile, "Import-Exchange-Mailboxes", true);          
 
             // The filter is a double-quoted string holding a single-quoted pattern, so a domain of
             // contoso.com yields -like '*@contoso.com'. ResultSize Unlimited returns every mailbox
@@ -284,7 +284,7 @@ namespace SyreTra
                     {
                         m_szError += o.ToString();
                     }
-                    m_Logger.Close();
+                    textLogger.Close();
                     return false;
                 }
                 m_szError = "";
@@ -313,7 +313,7 @@ namespace SyreTra
                         // alias becomes jsmith_contoso.com and CustomAttribute2 becomes
                         // contoso.com.
                         string[] arrayInputValues = new string[] { szPrimaryMail, szAlias + "_" + szMailDomainName, szMailDomainName.ToLower(), szPrimaryMail, szOABName };
-                        m_Logger.AddAction("Set-Mailbox", arrayInputAttributes, arrayInputValues);
+                        textLogger.AddAction("Set-Mailbox", arrayInputAttributes, arrayInputValues);
 
                         Command cmd = new Command("Set-Mailbox");
                         cmd.Parameters.Add("Identity", szPrimaryMail);
@@ -345,12 +345,12 @@ namespace SyreTra
                         }
                         // One result line is logged per action, matching the AddAction just before
                         // it.
-                        m_Logger.AddResult(m_szError);
+                        textLogger.AddResult(m_szError);
 
                         string[] sArrayInputAttributes = new string[] { "UserPrincipalName", "Name" };
                         string[] sArrayInputValues = new string[] { szAlias + "@" + szMailDomainName, szAlias };
                         // Specifying UPN and Name
-                        m_Logger.AddAction("Set-Mailbox", sArrayInputAttributes, sArrayInputValues);
+                        textLogger.AddAction("Set-Mailbox", sArrayInputAttributes, sArrayInputValues);
 
                         cmd = null;
                         output = null;
@@ -388,12 +388,12 @@ namespace SyreTra
                         {
                             m_szError = "Succeeded";
                         }
-                        m_Logger.AddResult(m_szError);
+                        textLogger.AddResult(m_szError);
 
                         cmd = null;
                         output = null;
                     }
-                    m_Logger.Close();
+                    textLogger.Close();
                     // This summary replaces the per-mailbox results, so ErrorMsg reports only the
                     // count once the loop completes.
                     m_szError = "Retrieved " + objectList.Count.ToString() + " users in mail domain: " + szMailDomainName;
@@ -401,18 +401,18 @@ namespace SyreTra
                 else if (objectList == null)
                 {
                     m_szError = m_PowerShellEngine.ErrorMsg;
-                    m_Logger.Close();
+                    textLogger.Close();
                     return false;
                 }
             }
             else
             {
-                m_Logger.Close();
+                textLogger.Close();
                 return false;
             }
 
             // Closing again after the loop's close does nothing.
-            m_Logger.Close();
+            textLogger.Close();
             return true;
         }
 

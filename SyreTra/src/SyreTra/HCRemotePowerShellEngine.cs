@@ -40,7 +40,7 @@ namespace SyreTra
             Uri connectionUri = new Uri(string.Format("https://{0}/PowerShell", szHostName));
 
             System.Security.SecureString secureString = EvvoFenFunctions.Helper.stringToSecureString(szPwd);
-            PSCredential anonCredential = new System.Management.Automation.PSCredential(szUser, secureString);
+            PSCredential credential = new System.Management.Automation.PSCredential(szUser, secureString);
             try
             {
 
@@ -73,7 +73,7 @@ namespace SyreTra
                 cmdEstablishNewPSSession.AddCommand("New-PSSession");
                 cmdEstablishNewPSSession.AddParameter("ConfigurationName", "Microsoft.Exchange");
                 cmdEstablishNewPSSession.AddParameter("ConnectionUri", connectionUri);
-                cmdEstablishNewPSSession.AddParameter("Credential", anonCredential);
+                cmdEstablishNewPSSession.AddParameter("Credential", credential);
                 // Basic authentication sends the credential in each request and depends on the
                 // HTTPS URI to protect it.
                 cmdEstablishNewPSSession.AddParameter("Authentication", "Basic");
@@ -125,10 +125,10 @@ namespace SyreTra
                     return Result;
                 }
 
-                PSCommand cmdSetExchangeSessionToLocalSampleSessionVariable = new PSCommand();
+                PSCommand cmdImportExchangeSession = new PSCommand();
 
-                cmdSetExchangeSessionToLocalSampleSessionVariable.AddScript("Import-PSSession  -Session $ra");
-                m_PowerShell.Commands = cmdSetExchangeSessionToLocalSampleSessionVariable;
+                cmdImportExchangeSession.AddScript("Import-PSSession  -Session $ra");
+                m_PowerShell.Commands = cmdImportExchangeSession;
                 m_PowerShell.Runspace = myRunSpace;
                 m_PowerShell.Invoke();
 

@@ -52,13 +52,13 @@ namespace SyreTra
             m_szDC = "";
 
             // The log file name carries the day, so each day writes to its own file.
-            string szDateFormat = String.Format("{0:dd-MM-yy}", DateTime.Now);
+            string szDate = String.Format("{0:dd-MM-yy}", DateTime.Now);
             // Logging
             m_szHCPath = CEvvoFenFunctions.GetHCInstallationPath();
             m_bLogEnabled = CEvvoFenFunctions.IsHCLogEnabled(HC_MODULE_NAME);
 
             // m_szHCPath is overwritten with the full log file path, not the install folder.
-            m_Logger.LoggingDetails.szLogFilePath = m_szHCPath = m_szHCPath + "\\" + @HC_LOG_DIR + "\\" + HC_MODULE_NAME + "-" + szDateFormat + ".xml";
+            m_Logger.LoggingDetails.szLogFilePath = m_szHCPath = m_szHCPath + "\\" + HC_LOG_DIR + "\\" + HC_MODULE_NAME + "-" + szDate + ".xml";
             m_Logger.LoggingDetails.szModuleName = HC_MODULE_NAME;
             m_Logger.LoggingDetails.szModuleDecriptiveName = "HCMail.RemoteExchange";
             m_Logger.m_bLogEnabled = m_bLogEnabled;
@@ -692,15 +692,14 @@ namespace SyreTra
                 szCmd = @"Update-AddressList '" + EscapePSString(szMailDomainName) + "_AL'" + m_szDCParam;
 
                 bReturn = m_PowerShell.ExcecutePSCommand(szCmd);
-                // Both branches take the PowerShell message.
-                m_szErrorMsg =  (bReturn == true) ? m_PowerShell.ErrorMsg : m_PowerShell.ErrorMsg;
+                m_szErrorMsg = m_PowerShell.ErrorMsg;
                 if (bReturn == false)
                     return bReturn;
 
                 szCmd = "Update-OfflineAddressBook '" + EscapePSString(szMailDomainName) + "_OAB'" + m_szDCParam;
 
                 bReturn = m_PowerShell.ExcecutePSCommand(szCmd);
-                m_szErrorMsg =  (bReturn == true) ? m_PowerShell.ErrorMsg : m_PowerShell.ErrorMsg;
+                m_szErrorMsg = m_PowerShell.ErrorMsg;
 
                 if (bReturn == false)
                     return bReturn;
@@ -708,7 +707,7 @@ namespace SyreTra
                 szCmd = "Update-GlobalAddressList '" + EscapePSString(szMailDomainName) + "_GAL'" + m_szDCParam;
 
                 bReturn = m_PowerShell.ExcecutePSCommand(szCmd);
-                m_szErrorMsg = (bReturn == true) ? m_PowerShell.ErrorMsg : m_PowerShell.ErrorMsg;
+                m_szErrorMsg = m_PowerShell.ErrorMsg;
             }
             catch (Exception e)
             {
