@@ -39,7 +39,6 @@ namespace EvriDor
 		private ST_NAMEVALUE[] m_ArgumentList = new ST_NAMEVALUE[MAXLIMIT];
 		private ST_NAMEVALUE[] m_PropertiesList = new ST_NAMEVALUE[MAXLIMIT];
 
-		private string HC_REGPATH = "SOFTWARE\\EvriDor";
 		private string HC_REG_GENERAL ="General";
 
         public HCErrorPacket()
